@@ -1,0 +1,10 @@
+using Prism.Events;
+
+namespace InfrastructureShared.PrismEvents;
+
+/// <summary>
+/// String payload; subscribers of this type receive it.
+/// </summary>
+public class WindowsNotificationDriverUpEvent : PubSubEvent<string>
+{
+}

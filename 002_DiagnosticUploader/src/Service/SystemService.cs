@@ -1,0 +1,24 @@
+using System.Management;
+using GeneralLibrary;
+
+namespace DiagnosticUploader.Service;
+
+internal static class SystemService
+{
+    /// <summary>
+    /// If WMI returns several rows, the last row wins. If it returns none, the result is empty.
+    /// </summary>
+    public static string GetSerialNumber()
+    {
+        var serialNumber = string.Empty;
+        using var serialSearcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_BIOS");
+
+        foreach (var o in serialSearcher.Get())
+        {
+            var managementObject = (ManagementObject)o;
+            serialNumber = managementObject["SerialNumber"].ToString();
+        }
+
+        return serialNumber.TrimIfNotNull() ?? string.Empty;
+    }
+}

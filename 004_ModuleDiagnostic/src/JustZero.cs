@@ -1,0 +1,121 @@
+using System;
+
+namespace ModuleDiagnostic
+{
+    /// <summary>
+    /// Write/verify test for the JustZero pattern, run as one step of the RAM cluster.
+    /// </summary>
+    public class JustZero : MemoryDiagnostic
+    {
+        public JustZero(MemoryDeviceInfo info, GenericDiagnostic parentDiagnostic)
+            : base(info, "JustZero", "Teste padrão 5", 
+                  "Write/Verify Memory Test - Pattern: JustZero (0x00000000->0x00000000...)", 
+                  "justzero_test_init", parentDiagnostic)
+        {
+        }
+
+        public override void Run()
+        {
+            // The base run comes first. The cancel check then happens before any allocation, so
+            // this early return has nothing to free.
+            base.Run();
+
+            if (IsCancelationRequested())
+                return;
+
+            // Chunks covering the tested share of free RAM, rounded down. For example, 8 GiB free
+            // at 90 percent in 1 MiB chunks gives 7372 chunks.
+            uint chunk_amount = (uint)(((ulong)memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE) /
+                                       (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+
+            IntPtr[] alloc_addr;
+
+            try
+            {
+                //allocate memory
+                alloc_addr = MemoryHandler.AllocMemoryMarshal(chunk_amount);
+            }
+            catch (Exception e)
+            {
+                Result.AddMessage("justzero_mem_alloc", "Memory allocation error. Exception: " + e.Message);
+                Result.SetFailLogs("Erro identificado na alocação de memória.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                return;
+            }
+
+            for (uint i = 0; i < chunk_amount; i++)
+            {
+                // One null chunk counts as an allocation failure for the whole test.
+                if (alloc_addr[i] == IntPtr.Zero)
+                {
+                    Result.AddMessage("justzero_mem_alloc", "Memory allocation failed! Chunk #: " + i);
+                    Result.SetFailLogs("Erro identificado na alocação de memória.");
+                    FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    return;
+                }
+            }
+
+            // Dividing by 2^30 as a double gives binary gigabytes with a fraction, e.g. 7372
+            // one-MiB chunks report 7.19921875.
+            Result.AddMessage("justzero_mem_alloc", "Successfully allocated " +
+                                                     (((ulong)chunk_amount * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES) /
+                                                      1073741824.0) + " GB");
+
+            byte[] pattern_byte;
+            try
+            {
+                pattern_byte = MemoryHandler.UintArrToByteArr(PatternData.justZeroData);
+            }
+            catch (Exception e)
+            {
+                Result.AddMessage("justzero_uint2byte", "Conversion of uint[] to byte[] error. " +
+                                                        "Exception: " + e.Message);
+                Result.SetFailLogs("Erro identificado na conversão de tipo de dado.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                return;
+            }
+
+            bool ret = false;
+            // The sweep takes a count of 32-bit words, four bytes each, so a 64-byte pattern
+            // passes 16.
+            try
+            {
+                //memory verification
+                ret = MemoryHandler.SweepPattern(alloc_addr, pattern_byte, pattern_byte.Length / 4, CancelationTokenSource.Token);
+            }
+            catch (Exception e)
+            {
+                Result.AddMessage("justzero_sweep_pat", "An exception occured while evaluating memory. Exception: " + e.Message);
+                Result.SetFailLogs("Erro identificado durante o teste da memória RAM.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                return;
+            }
+
+            // A cancel during the sweep frees the chunks and returns without a final result code.
+            if (IsCancelationRequested())
+            {
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                return;
+            }
+
+            Result.AddMessage("justzero_sweep_pat", "Successfully verified memory");
+
+            // False means some word read back differs from what was written.
+            if (!ret)
+            {
+                Result.AddMessage("justzero_final_res", "Memory failure detected! Written pattern does not match with verified pattern!");
+                Result.SetFailLogs("Erro identificado durante o teste da memória RAM.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+            }
+            else
+            {
+                Result.AddMessage("justzero_final_res", "Memory test success!");
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_OK);
+            }
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using System;
+
+namespace ModuleDiagnostic
+{
+    /// <summary>
+    /// Write/verify test for the Short8b10b pattern, run as one step of the RAM cluster.
+    /// </summary>
+    public class Short8b10b : MemoryDiagnostic
+    {
+        public Short8b10b(MemoryDeviceInfo info, GenericDiagnostic parentDiagnostic)
+            : base(info, "Short8b10b", "Teste padrão 12",
+                  "Write/Verify Memory Test - Pattern: Short8b10b (0xb5b5b5b5->0xb5b5b5b5...)", 
+                  "short8b10b_test_init", parentDiagnostic)
+        {
+        }
+
+        public override void Run()
+        {
+            // The base run goes first. Cancellation is checked before allocating, so this early
+            // return has nothing to free.
+            base.Run();
+
+            if (IsCancelationRequested())
+                return;
+
+            // Chunk count for the tested share of free RAM, rounded down. For example, 8 GiB free
+            // at 90 percent in 1 MiB chunks gives 7372 chunks.
+            uint chunk_amount = (uint)(((ulong)memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE) /
+                                       (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+
+            IntPtr[] alloc_addr;
+
+            try
+            {
+                //allocate memory
+                alloc_addr = MemoryHandler.AllocMemoryMarshal(chunk_amount);
+            }
+            catch (Exception e)
+            {
+                Result.AddMessage("short8b10b_mem_alloc", "Memory allocation error. Exception: " + e.Message);
+                Result.SetFailLogs("Erro identificado na alocação de memória.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                return;
+            }
+
+            for (uint i = 0; i < chunk_amount; i++)
+            {
+                // Any null chunk fails the whole test as an allocation error.
+                if (alloc_addr[i] == IntPtr.Zero)
+                {
+                    Result.AddMessage("short8b10b_mem_alloc", "Memory allocation failed! Chunk #: " + i);
+                    Result.SetFailLogs("Erro identificado na alocação de memória.");
+                    FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    return;
+                }
+            }
+
+            // A double divisor of 2^30 yields binary gigabytes with a fraction, e.g. 7372 one-MiB
+            // chunks show 7.19921875.
+            Result.AddMessage("short8b10b_mem_alloc", "Successfully allocated " +
+                                                     (((ulong)chunk_amount * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES) /
+                                                      1073741824.0) + " GB");
+
+            byte[] pattern_byte;
+            try
+            {
+                pattern_byte = MemoryHandler.UintArrToByteArr(PatternData.short8b10bData);
+            }
+            catch (Exception e)
+            {
+                Result.AddMessage("short8b10b_uint2byte", "Conversion of uint[] to byte[] error. " +
+                                                        "Exception: " + e.Message);
+                Result.SetFailLogs("Erro identificado na conversão de tipo de dado.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                return;
+            }
+
+            bool ret = false;
+            // The final count is in 32-bit words of four bytes, so a 64-byte pattern gives 16.
+            try
+            {
+                //memory verification
+                ret = MemoryHandler.SweepPattern(alloc_addr, pattern_byte, pattern_byte.Length / 4, CancelationTokenSource.Token);
+            }
+            catch (Exception e)
+            {
+                Result.AddMessage("short8b10b_sweep_pat", "An exception occured while evaluating memory. Exception: " + e.Message);
+                Result.SetFailLogs("Erro identificado durante o teste da memória RAM.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                return;
+            }
+
+            // If cancelled during the sweep, the chunks are released and no final result code is
+            // recorded.
+            if (IsCancelationRequested())
+            {
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                return;
+            }
+
+            Result.AddMessage("short8b10b_sweep_pat", "Successfully verified memory");
+
+            // False means at least one word read back did not match what was written.
+            if (!ret)
+            {
+                Result.AddMessage("short8b10b_final_res", "Memory failure detected! Written pattern does not match with verified pattern!");
+                Result.SetFailLogs("Erro identificado durante o teste da memória RAM.");
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+            }
+            else
+            {
+                Result.AddMessage("short8b10b_final_res", "Memory test success!");
+                MemoryHandler.FreeMemoryMarshal(alloc_addr);
+                FinishResults(DiagnosticResult.ResultCodes.DIAG_OK);
+            }
+        }
+    }
+}

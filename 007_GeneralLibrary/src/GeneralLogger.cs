@@ -1,0 +1,34 @@
+namespace GeneralLibrary;
+
+public class GeneralLogger
+{
+    private const string FolderPath = "C:\\Windows\\Temp";
+    protected virtual string AppName => "general_libary_logger";
+    /// <summary>
+    /// Logging stays off unless a subclass overrides this.
+    /// </summary>
+    protected virtual bool IsWriteLog => false;
+
+    private async Task Write(string info)
+    {
+        if (IsWriteLog)
+        {
+            var dt = DateTime.Now;
+            // Each day gets its own file, and the month and day are not zero-padded.
+            await File.AppendAllTextAsync($"{FolderPath}\\_{AppName}_{dt.Year}-{dt.Month}-{dt.Day}.log", $"{dt} - {info} {Environment.NewLine}");
+        }
+    }
+
+    public void WriteLog(string message, bool isError = false)
+    {
+        try
+        {
+            Write(isError ? "Error Message: " + message : message);
+        }
+        catch (Exception exception)
+        {
+            var error = AppName + " - exception error: " + exception.Message;
+            Write(error);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using InfrastructureShared.Exceptions;
+
+namespace ControlCenterSollelor.Exceptions;
+
+/// <summary>
+/// Error codes 3000 to 3002 identify the three module-check failures and must stay distinct.
+/// </summary>
+internal class ModuleSignatureException : CustomException
+{
+    public ModuleSignatureException()
+    {
+        ErrorCode = 3000;
+        ErrorMessage = "signature not found.";
+    }
+}
+
+internal class PrismModuleNameException : CustomException
+{
+    public PrismModuleNameException()
+    {
+        ErrorCode = 3001;
+        ErrorMessage = "prism module name not the same.";
+    }
+}
+
+internal class PrismModuleClassException : CustomException
+{
+    public PrismModuleClassException()
+    {
+        ErrorCode = 3002;
+        ErrorMessage = "prism module class not the same a settings.";
+    }
+}

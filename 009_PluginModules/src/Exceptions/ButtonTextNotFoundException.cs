@@ -1,0 +1,15 @@
+using InfrastructureShared.Exceptions;
+
+namespace PluginModules.Exceptions;
+
+public class ButtonTextNotFoundException : CustomException
+{
+    /// <summary>
+    /// Thrown when either button text is blank. Code 4006.
+    /// </summary>
+    public ButtonTextNotFoundException() : base()
+    {
+        ErrorCode = 4006;
+        ErrorMessage = "button text is null or empty.";
+    }
+}

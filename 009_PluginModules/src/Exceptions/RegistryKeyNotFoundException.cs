@@ -1,0 +1,15 @@
+using InfrastructureShared.Exceptions;
+
+namespace PluginModules.Exceptions;
+
+public class RegistryKeyNotFoundException : CustomException
+{
+    /// <summary>
+    /// Code 4008, shared with the module name error. Only the message tells them apart.
+    /// </summary>
+    public RegistryKeyNotFoundException() : base()
+    {
+        ErrorCode = 4008;
+        ErrorMessage = "register key is null or empty.";
+    }
+}

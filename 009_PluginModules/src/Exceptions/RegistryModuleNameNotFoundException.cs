@@ -1,0 +1,15 @@
+using InfrastructureShared.Exceptions;
+
+namespace PluginModules.Exceptions;
+
+public class RegistryModuleNameNotFoundException : CustomException
+{
+    /// <summary>
+    /// Also uses code 4008. The message tells it apart from the key error.
+    /// </summary>
+    public RegistryModuleNameNotFoundException() : base()
+    {
+        ErrorCode = 4008;
+        ErrorMessage = "register module name is null or empty.";
+    }
+}
