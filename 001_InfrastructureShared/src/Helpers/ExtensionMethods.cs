@@ -9,4 +9,17 @@ public static class ExtensionMethods
     {
         return value?.Trim();
     }
+
+    /// <summary>
+    /// Extension form of string.IsNullOrEmpty, so it can follow TrimIfNotNull.
+    /// </summary>
+    public static bool IsNullOrEmpty(this string? value)
+    {
+        return string.IsNullOrEmpty(value);
+    }
+
+    public static bool NotNullOrEmpty(this string? value)
+    {
+        return !string.IsNullOrEmpty(value);
+    }
 }
