@@ -23,7 +23,7 @@ public class GeneralLogger
     {
         try
         {
-            Write(isError ? "Error Message: " + message : message);
+            Write(isError ? "Error Message: " + message : message).Wait();
         }
         catch (Exception exception)
         {

@@ -21,4 +21,21 @@ internal static class SystemService
 
         return serialNumber.TrimIfNotNull() ?? string.Empty;
     }
+
+    /// <summary>
+    /// The computer model, read like the serial number; empty when WMI gives none.
+    /// </summary>
+    public static string GetModel()
+    {
+        var model = string.Empty;
+        using var modelSearcher = new ManagementObjectSearcher("SELECT Model FROM Win32_ComputerSystem");
+
+        foreach (var o in modelSearcher.Get())
+        {
+            var managementObject = (ManagementObject)o;
+            model = managementObject["Model"]?.ToString();
+        }
+
+        return model.TrimIfNotNull() ?? string.Empty;
+    }
 }
