@@ -59,9 +59,10 @@ namespace UIResourcesShared.Controls
                 if (value?.Length > 0)
                     value = value.Trim();
 
-                // A stored visibility takes precedence over the text. Visibility is derived from
-                // the text only when none is stored, and text never hides the button.
-                if (GetValue(VisibleSecondaryButton) != null)
+                // A visibility set by the caller takes precedence over the text. Visibility is
+                // derived from the text only while the constructor's Hidden stands, and text never
+                // hides the button.
+                if (IsVisibleSecondaryButton != Visibility.Hidden)
                 {
                     IsVisibleSecondaryButton = (Visibility)GetValue(VisibleSecondaryButton);
                 }
@@ -108,7 +109,7 @@ namespace UIResourcesShared.Controls
 
         public static readonly DependencyProperty VisibleSecondaryButton =
             DependencyProperty.Register("VisibleSecondaryButton", typeof(Visibility),
-                typeof(DormevanContentDialog), new PropertyMetadata(null));
+                typeof(DormevanContentDialog), new PropertyMetadata(default(Visibility)));
 
         /// <summary>
         /// These are public fields, not events. Assigning one replaces any earlier handler, and

@@ -56,7 +56,7 @@ namespace UIResourcesShared.Controls
 
         public static readonly DependencyProperty SeverityProperty =
             DependencyProperty.Register("SeverityProperty",
-                typeof(EnumDormevanInfoBar), typeof(DormevanInfoBar), new PropertyMetadata(null));
+                typeof(EnumDormevanInfoBar), typeof(DormevanInfoBar), new PropertyMetadata(default(EnumDormevanInfoBar)));
 
         /// <summary>
         /// SetImageIcon is not called here, so the badge stays empty and the background unset until
