@@ -1,11 +1,5 @@
 using System.Diagnostics;
 using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Text.Json;
-using Amazon.Runtime;
-using Amazon.SQS;
 using Amazon.SQS.Model;
 
 namespace Program.Tests;
@@ -18,15 +12,6 @@ namespace Program.Tests;
 public class DiagnosticUploaderTests
 {
     private static readonly string[] LogFolders = { "14-05-03-012_02-12-2026_0", "09-00-01-007_03-12-2026_0" };
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 
     /// <summary>A fresh home with the ticket and an empty DiagnosticLogs folder.</summary>
     private static string NewHome(out string logs)
@@ -68,53 +53,6 @@ public class DiagnosticUploaderTests
         Assert.True(process.WaitForExit(120_000));
         var log = string.Concat(Directory.GetFiles(home, "*_uploader_logger_*.log").Select(File.ReadAllText));
         return (process.ExitCode, log);
-    }
-
-    private sealed class Moto : IDisposable
-    {
-        private readonly Process _server;
-        public readonly string Endpoint = $"http://127.0.0.1:{FreePort()}";
-        public readonly AmazonSQSClient Sqs;
-
-        public Moto()
-        {
-            var start = new ProcessStartInfo("python3") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var arg in new[] { "-m", "moto.server", "-H", "127.0.0.1", "-p", Endpoint.Split(':')[2] })
-                start.ArgumentList.Add(arg);
-            _server = Process.Start(start)!;
-            _server.BeginOutputReadLine();
-            _server.BeginErrorReadLine();
-            Sqs = new AmazonSQSClient(new BasicAWSCredentials("test", "test"), new AmazonSQSConfig { ServiceURL = Endpoint });
-            for (var i = 0; !Answers() && i < 100; i++) Thread.Sleep(200);
-        }
-
-        private bool Answers()
-        {
-            try
-            {
-                Sqs.ListQueuesAsync(new ListQueuesRequest()).Wait();
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        /// <summary>The queue the shipped settings name, created on this server.</summary>
-        public string CreateSettingsQueue()
-        {
-            using var settings = Assembly.Load("DiagnosticUploader").GetManifestResourceStream("DiagnosticUploader.DormevanLogUploaderSettings.json")!;
-            var queueUrl = JsonDocument.Parse(settings).RootElement.GetProperty("AWS").GetProperty("QueueUrl").GetString()!;
-            return Sqs.CreateQueueAsync(queueUrl.Split('/').Last()).Result.QueueUrl;
-        }
-
-        public void Dispose()
-        {
-            Sqs.Dispose();
-            _server.Kill(true);
-            _server.WaitForExit();
-        }
     }
 
     [Fact]
@@ -163,7 +101,7 @@ public class DiagnosticUploaderTests
         AddLogFolders(logs);
 
         // One try of the SDK's own, instead of its backoff of half a minute.
-        var (exitCode, log) = RunUploader(home, $"http://127.0.0.1:{FreePort()}",
+        var (exitCode, log) = RunUploader(home, $"http://127.0.0.1:{Moto.FreePort()}",
             ("AWS_RETRY_MODE", "standard"), ("AWS_MAX_ATTEMPTS", "1"));
 
         Assert.Equal(0, exitCode);
