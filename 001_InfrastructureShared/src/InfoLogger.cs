@@ -16,7 +16,7 @@ public class InfoLogger
             const string folderPath = @"C:\Windows\Temp";
             await File.AppendAllTextAsync(
                 $@"{folderPath}\_{AppName}_{dateTime.Year}-{dateTime.Month}-{dateTime.Day}.log",
-                $"{dateTime} - {info} {Environment.NewLine}");
+                $"{dateTime} - {info} {Environment.NewLine}").ConfigureAwait(false);
         }
     }
     public void WriteLog(string message, bool isError = false)
@@ -24,7 +24,7 @@ public class InfoLogger
         try
         {
             // isError only adds a prefix to the text.
-            Write(isError ? $"Error Message: {message}" : message);
+            Write(isError ? $"Error Message: {message}" : message).Wait();
         }
         catch (Exception e)
         {
