@@ -137,7 +137,7 @@ internal partial class MainWindow : FluentWindow
                             .ToList());
 
                         WindowsNotificationService.ClearMenuColors(childrenMenu);
-                        WindowsNotificationService.NavigateMenuByNotification(childrenMenu, moduleName: moduleInfo.ModuleClassName);
+                        WindowsNotificationService.NavigateMenuByNotification(childrenMenu, moduleClassName: moduleInfo.ModuleClassName);
                     });
                     
                     // The module event follows the menu navigation by about 1000 ms. It runs on a
