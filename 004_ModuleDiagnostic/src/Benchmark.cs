@@ -1,4 +1,3 @@
-using DiagnosticTypes;
 using InfrastructureShared;
 using System;
 using System.Diagnostics;

@@ -22,7 +22,7 @@ namespace ModuleDiagnostic
             // The chunk count comes from the tested share of free memory, and a partial chunk is
             // dropped by the cast. For example, 8,589,934,592 bytes free at 50 percent with
             // 268,435,456-byte chunks gives 16 chunks. Less than one chunk's worth gives 0.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try
@@ -134,7 +134,7 @@ namespace ModuleDiagnostic
                 return;
             // The fraction of a chunk is dropped. If free memory at the tested percentage is below
             // one chunk, this is 0.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try
@@ -240,7 +240,7 @@ namespace ModuleDiagnostic
                 return;
             // The count covers whole chunks only, so the value is 0 when the tested share of free
             // memory is smaller than one chunk.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try
@@ -344,7 +344,7 @@ namespace ModuleDiagnostic
                 return;
             // Partial chunks are dropped. Below one chunk's worth of tested memory, the count is
             // 0.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try
@@ -450,7 +450,7 @@ namespace ModuleDiagnostic
                 return;
             // Whole chunks only. The count is 0 if the tested share of free memory is under one
             // chunk.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try
@@ -553,7 +553,7 @@ namespace ModuleDiagnostic
             if(IsCancelationRequested())
                 return;
             // The cast drops any partial chunk. Less than one chunk of tested memory gives 0.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try
@@ -659,7 +659,7 @@ namespace ModuleDiagnostic
                 return;
             // Only whole chunks are counted, so the count is 0 when less than one chunk of memory
             // is tested.
-            uint chunks = (uint)(memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE / (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunks = (uint)(memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE / ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             nint[] allocatedMemoryPtr;
             try

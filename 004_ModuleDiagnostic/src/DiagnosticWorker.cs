@@ -100,7 +100,7 @@ namespace ModuleDiagnostic
             // A run passes only if every module in this run returns Success. An empty list counts
             // as success.
             var success = !CurrentDiagnosticList.Exists(d => 
-                d.GetResult().GetResultCode() != TestResult.ResultCode.Success);
+                d.GetResult().GetResultCode() != DiagnosticResult.ResultCodes.DIAG_OK);
             settingsController.SaveResultTimeExecution(success);
             context.processTmpFolder(false, jsonLogger.GetJsonRoot());
         }

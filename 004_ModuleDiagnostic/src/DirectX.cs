@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Collections.Generic;
 
-using InfrastructureShared.DataAccess;
 using System.Management;
 using System.Threading;
 using System.Threading.Tasks;

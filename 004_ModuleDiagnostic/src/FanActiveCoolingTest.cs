@@ -1,4 +1,3 @@
-using InfrastructureShared.DeviceInfo.Sensors;
 using System;
 
 namespace ModuleDiagnostic

@@ -1,14 +1,8 @@
-using InfrastructureShared.DependencyInjection;
-using InfrastructureShared.HardwareInfo;
-using InfrastructureShared.SysDiagnosticsUtils.DiagnosticResult;
 using Silk.NET.OpenCL;
-using QuariFen.DiagnosticUtils;
 using System;
 using System.Linq;
 using System.Security.Principal;
 using System.Text.Json;
-using static InfrastructureShared.HardwareInfo.GPUInfo;
-using static InfrastructureShared.HardwareInfo.SystemInfo;
 using static Silk.NET.OpenCL.CommandQueueProperties;
 
 namespace ModuleDiagnostic

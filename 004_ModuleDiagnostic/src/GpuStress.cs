@@ -1,4 +1,3 @@
-using InfrastructureShared.DataAccess;
 
 namespace ModuleDiagnostic
 {

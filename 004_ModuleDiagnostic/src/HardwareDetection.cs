@@ -1,8 +1,4 @@
 using Hardware.Info;
-using InfrastructureShared.DependencyResolver;
-using InfrastructureShared.FactoryPattern;
-using InfrastructureShared.KibanaLogSender;
-using InfrastructureShared.SerialCommunication;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +9,6 @@ using System.Runtime.Versioning;
 using System.Security.Principal;
 using System.Text.Json;
 using UIResourcesShared;
-using UIResourcesShared.EventTypes;
 
 namespace ModuleDiagnostic
 {
@@ -282,7 +277,7 @@ namespace ModuleDiagnostic
             List<DeviceInfo> deviceInfos = new List<DeviceInfo>();
             hardwareInfo.RefreshMotherboardList();
 
-            foreach (Motherboard motherboard in hardwareInfo.MotherboardList)
+            foreach (Hardware.Info.Motherboard motherboard in hardwareInfo.MotherboardList)
             {
                 MotherboardDeviceInfo motherboardDeviceInfo = new()
                 {

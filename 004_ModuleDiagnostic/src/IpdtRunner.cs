@@ -1,6 +1,4 @@
 using InfrastructureShared;
-using InfrastructureShared.DeviceInfo;
-using InfrastructureShared.DeviceInfo.CPU;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -25,8 +25,8 @@ namespace ModuleDiagnostic
 
             // Chunks covering the tested share of free RAM, rounded down. For example, 8 GiB free
             // at 90 percent in 1 MiB chunks gives 7372 chunks.
-            uint chunk_amount = (uint)(((ulong)memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE) /
-                                       (100 * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunk_amount = (uint)(((ulong)memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE) /
+                                       ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             IntPtr[] alloc_addr;
 
@@ -58,7 +58,7 @@ namespace ModuleDiagnostic
             // Dividing by 2^30 as a double gives binary gigabytes with a fraction, e.g. 7372
             // one-MiB chunks report 7.19921875.
             Result.AddMessage("justzero_mem_alloc", "Successfully allocated " +
-                                                     (((ulong)chunk_amount * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES) /
+                                                     (((long)chunk_amount * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES) /
                                                       1073741824.0) + " GB");
 
             byte[] pattern_byte;

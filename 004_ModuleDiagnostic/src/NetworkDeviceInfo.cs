@@ -1,4 +1,3 @@
-using static InfrastructureShared.HardwareInfo.SystemInfo;
 
 namespace ModuleDiagnostic
 {

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using QuariFen.DiagnosticUtils;
 using System;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-using InfrastructureShared.DeviceInfo.Memory;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using ModuleDiagnostic.Rules;
 
 namespace ModuleDiagnostic
 {

@@ -137,7 +137,7 @@ namespace ModuleDiagnostic
                         return;
                     }
 
-                    commands = cl.CreateCommandQueue(context, device, 0, &err);
+                    commands = cl.CreateCommandQueue(context, device, (CommandQueueProperties)0, &err);
                     if (err != 0)
                     {
                         Result.AddMessage($"Failed to create command queue: {err}");
@@ -177,7 +177,7 @@ namespace ModuleDiagnostic
                         return;
                     }
 
-                    err = cl.BuildProgram(program, 1, &device, null, null, null);
+                    err = cl.BuildProgram(program, 1, &device, (byte*)null, null, null);
                     if (err != 0)
                     {
                         Result.AddMessage($"Failed to build program: {err}");
@@ -209,7 +209,7 @@ namespace ModuleDiagnostic
                         {
                             if (IsCancelationRequested()) return;
                             WritePattern(cl, commands, kernel, buffer, numberOfLoops, patternData);
-                            memoryOk = VerifyPattern(cl, commands, buffer, numberOfLoops, patternData);
+                            memoryOk = VerifyPattern(cl, commands, buffer, MemoryToBeTested, patternData);
                             if (!memoryOk)
                             {
                                 break;

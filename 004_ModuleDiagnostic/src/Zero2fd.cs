@@ -1,5 +1,3 @@
-using InfrastructureShared.HardwareInfo;
-using QuariFen.DiagnosticUtils;
 using System;
 
 namespace ModuleDiagnostic

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
-using ModuleDiagnostic.DevicesStates;
 using Wpf.Ui.Animations;
 
 namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders;

@@ -1,16 +1,10 @@
-using InfrastructureShared.AudioUtils;
-using InfrastructureShared.DialogResults;
 using Microsoft.Win32;
-using ModuleDiagnostic.Models.GenericDiagnostic.AudioDiagnostic;
-using ModuleDiagnostic.Views.OutMessages;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
-using InfrastructureShared.AudioUtils;
-using static ModuleDiagnostic.Views.ViewResources.UiElements.GenericDiagnosticBox;
 
 
 namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows;
 
-namespace ModuleEnergyManagement.Views
+namespace ModuleDiagnostic.Views
 {
     /// <summary>
     /// Opacity fades lasting half a second each.

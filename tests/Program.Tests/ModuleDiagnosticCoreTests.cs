@@ -1,0 +1,131 @@
+using ModuleDiagnostic;
+using static DiagnosticResult;
+
+namespace Program.Tests;
+
+/// <summary>
+/// 004's diagnostics run as the module runs them: each writes through the run's DiagnosticLog into
+/// LogContext's tmp folder under a fresh temp folder.
+/// </summary>
+public class ModuleDiagnosticCoreTests
+{
+    private const ulong MiB = 1024 * 1024;
+
+    /// <summary>A fresh log context and a live cancellation source, as the monitor sets them.</summary>
+    internal static string NewRun()
+    {
+        var dir = TestEnv.NewTempDir();
+        LogContext.Instance.InitLogContext(dir);
+        GenericDiagnostic.CancelationTokenSource = new CancellationTokenSource();
+        return dir;
+    }
+
+    [Fact]
+    public void WalkingOnesTestsOneChunkAndWritesItsLogAndJsonEntry()
+    {
+        NewRun();
+        // 80 % of 320 MiB is exactly one 256 MiB chunk.
+        var memory = new MemoryDeviceInfo { AvailablePhysical = 320 * MiB, DisplayName = "DIMM0" };
+        var test = new WalkingOnes(memory, null!) { LogFile = new DiagnosticLog("memória ram") };
+
+        test.Run();
+
+        Assert.Equal(ResultCodes.DIAG_OK, test.GetResult().GetResultCode());
+        Assert.True(test.GetResult().isModuleFinished());
+        Assert.Equal(test.GetProgress().Steps, test.GetProgress().CurrentStep);
+        var entry = Assert.Single(test.LogFile.GetJsonModuleLogs());
+        Assert.Equal(("Teste padrão 1", "Teste padrão 1", "DIMM0", "DIAG_OK"),
+            (entry.ParentModuleName, entry.ModuleName, entry.DeviceId, entry.Result));
+        var log = File.ReadAllText(Assert.Single(Directory.GetFiles(LogContext.Instance.logFolderTmp, "memória ram-*.log")));
+        Assert.Contains("Successfully allocated 0.25 GB", log);
+        Assert.Contains("Memory test success!", log);
+    }
+
+    [Fact]
+    public void MemoryRotationRunsAnotherPatternEachTimeAndRecordsIt()
+    {
+        var dir = NewRun();
+        // Less than one chunk: every pattern runs over no memory, so the runs are quick.
+        var memory = new MemoryDeviceInfo { TotalPhysical = 16UL << 30, AvailablePhysical = 100 * MiB };
+        var unified = new UnifiedMemoryTest(memory);
+        var cluster = Assert.Single(unified.GetSubModule());
+        var saved = Path.Combine(dir, "ModulesConfig", "ran_memory_submodules.json");
+
+        unified.Run();
+        var first = cluster.GetSubModule().Select(m => m.GetName()).ToList();
+        var ranAfterFirst = File.ReadAllText(saved);
+        unified.Reset();
+        unified.Run();
+        var second = cluster.GetSubModule().Select(m => m.GetName()).ToList();
+
+        Assert.Equal("Total instalado: 16 GB", unified.GetDisplayName());
+        Assert.Equal(["Walking Ones", "OneZero", "Checker8b10b", "Walking Zeros"], first);
+        Assert.Equal(["Walking Ones", "OneZero", "Checker8b10b", "Walking Inverted Ones"], second);
+        Assert.Contains("\"WalkingZeros\"", ranAfterFirst);
+        Assert.DoesNotContain("WalkingInvOnes", ranAfterFirst);
+        Assert.Contains("\"WalkingInvOnes\"", File.ReadAllText(saved));
+        Assert.Equal(ResultCodes.DIAG_OK, unified.GetResult().GetResultCode());
+    }
+
+    [Fact]
+    public void ProcessorTestWithoutItsProgramsEndsInErrorNotException()
+    {
+        NewRun();
+        Directory.CreateDirectory(IpdtRunner.IpdtPath);
+        try
+        {
+            var features = new[] { "isGenuineIntel", "MMX", "SSE", "SSE2", "SSE3", "SSSE3", "SSE41", "SSE42", "AVX",
+                "AVX2", "AES", "PCLMULQDQ", "FMA", "SSE4a" }.ToDictionary(f => f, _ => true);
+            var cpu = new CpuDeviceInfo { DisplayName = "CPU0", SupportedFeatures = features };
+            var runner = new IpdtRunner(cpu, null!) { LogFile = new DiagnosticLog("cpu") };
+
+            runner.Run();
+
+            Assert.Equal(ResultCodes.DIAG_ERROR, runner.GetResult().GetResultCode());
+            Assert.Equal(8, runner.GetProgress().CurrentStep);
+            Assert.Single(runner.GetResult().GetFailLogs(), "Ferramenta de teste do processador não encontrada.");
+            Assert.Contains(runner.GetResult().GetLogs(), l => l.Contains("ERROR: exe not found") && l.Contains("avx.exe"));
+            Assert.Equal("DIAG_ERROR", Assert.Single(runner.LogFile.GetJsonModuleLogs()).Result);
+        }
+        finally
+        {
+            Directory.Delete(IpdtRunner.IpdtPath, true);
+        }
+    }
+
+    private sealed class ParentDiagnostic : GenericDiagnostic
+    {
+        public override void Run()
+        {
+        }
+
+        public static void Merge(DiagnosticResult sub, DiagnosticResult module) => SetFinalResult(sub, module);
+    }
+
+    private static DiagnosticResult Sub(ResultCodes code, string? warning = null, string? fail = null)
+    {
+        var result = new DiagnosticResult();
+        if (warning != null) result.SetWarningLogs(warning);
+        if (fail != null) result.SetFailLogs(fail);
+        result.Finish(code);
+        return result;
+    }
+
+    [Fact]
+    public void MergedResultKeepsTheWorstCodeAndEveryLog()
+    {
+        var module = new DiagnosticResult();
+        var codes = new List<ResultCodes>();
+        foreach (var sub in new[] { Sub(ResultCodes.DIAG_OK), Sub(ResultCodes.DIAG_WARNING, warning: "w1"),
+                     Sub(ResultCodes.DIAG_OK), Sub(ResultCodes.DIAG_ERROR, fail: "f1"), Sub(ResultCodes.DIAG_WARNING, "w2", "f2") })
+        {
+            ParentDiagnostic.Merge(sub, module);
+            codes.Add(module.GetResultCode());
+        }
+
+        Assert.Equal([ResultCodes.DIAG_OK, ResultCodes.DIAG_WARNING, ResultCodes.DIAG_WARNING, ResultCodes.DIAG_ERROR,
+            ResultCodes.DIAG_ERROR], codes);
+        Assert.Equal(["w1", "w2"], module.GetWarningLogs());
+        Assert.Equal(["f1", "f2"], module.GetFailLogs());
+    }
+}
