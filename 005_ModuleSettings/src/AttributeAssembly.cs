@@ -1,4 +1,8 @@
 using InfrastructureShared.Models;
+using ModuleSettings;
+
+[assembly: AttributeAssembly("SettingsView", "ModuleSettings", "PrismModuleSettings",
+    "5e7dd40d-59eb-4712-a960-718a5fd4a321", "Configurações", "setting.png", "Bottom")]
 
 namespace ModuleSettings;
 

@@ -12,7 +12,7 @@ namespace ModuleSettings.Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Text {
+    public class Text {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -80,7 +80,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Configurações.
         /// </summary>
-        internal static string Configuration {
+        public static string Configuration {
             get {
                 return ResourceManager.GetString("Configuration", resourceCulture);
             }
@@ -98,7 +98,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Modo depuração:.
         /// </summary>
-        internal static string DebugMode {
+        public static string DebugMode {
             get {
                 return ResourceManager.GetString("DebugMode", resourceCulture);
             }
@@ -134,7 +134,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Informações gerais.
         /// </summary>
-        internal static string GeneralInformation {
+        public static string GeneralInformation {
             get {
                 return ResourceManager.GetString("GeneralInformation", resourceCulture);
             }
@@ -143,7 +143,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Insira&apos;o aqui.
         /// </summary>
-        internal static string InsertHere {
+        public static string InsertHere {
             get {
                 return ResourceManager.GetString("InsertHere", resourceCulture);
             }
@@ -152,7 +152,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Informações legais.
         /// </summary>
-        internal static string LegalInformation {
+        public static string LegalInformation {
             get {
                 return ResourceManager.GetString("LegalInformation", resourceCulture);
             }
@@ -161,7 +161,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Não.
         /// </summary>
-        internal static string No {
+        public static string No {
             get {
                 return ResourceManager.GetString("No", resourceCulture);
             }
@@ -179,7 +179,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Nenhum.
         /// </summary>
-        internal static string ProxyEmptyOption {
+        public static string ProxyEmptyOption {
             get {
                 return ResourceManager.GetString("ProxyEmptyOption", resourceCulture);
             }
@@ -197,7 +197,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Http.
         /// </summary>
-        internal static string ProxyHttpOption {
+        public static string ProxyHttpOption {
             get {
                 return ResourceManager.GetString("ProxyHttpOption", resourceCulture);
             }
@@ -206,7 +206,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Https.
         /// </summary>
-        internal static string ProxyHttpsOption {
+        public static string ProxyHttpsOption {
             get {
                 return ResourceManager.GetString("ProxyHttpsOption", resourceCulture);
             }
@@ -215,7 +215,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to IP do servidor proxy.
         /// </summary>
-        internal static string ProxyIpAddress {
+        public static string ProxyIpAddress {
             get {
                 return ResourceManager.GetString("ProxyIpAddress", resourceCulture);
             }
@@ -224,7 +224,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Porta do servidor proxy.
         /// </summary>
-        internal static string ProxyIpDoor {
+        public static string ProxyIpDoor {
             get {
                 return ResourceManager.GetString("ProxyIpDoor", resourceCulture);
             }
@@ -242,7 +242,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Utilizar proxy.
         /// </summary>
-        internal static string ProxyServerUsage {
+        public static string ProxyServerUsage {
             get {
                 return ResourceManager.GetString("ProxyServerUsage", resourceCulture);
             }
@@ -278,7 +278,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Licenças de terceiros.
         /// </summary>
-        internal static string ThirdPartyLicenses {
+        public static string ThirdPartyLicenses {
             get {
                 return ResourceManager.GetString("ThirdPartyLicenses", resourceCulture);
             }
@@ -296,7 +296,7 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Versão do DORMEVAN:.
         /// </summary>
-        internal static string Version {
+        public static string Version {
             get {
                 return ResourceManager.GetString("Version", resourceCulture);
             }

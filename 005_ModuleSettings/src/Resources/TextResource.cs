@@ -18,8 +18,8 @@ internal static class TextResource
     /// Http and Https are const because the view uses them as switch patterns against the stored
     /// protocol.
     /// </summary>
-    public const string Http = "HTTP";
-    public const string Https = "HTTPS";
+    public const string Http = "Http";
+    public const string Https = "Https";
 
     /// <summary>
     /// Each access builds a new Uri instance.

@@ -94,7 +94,7 @@ internal partial class SettingsView : Page, INavigationViewModel, IDestructible,
         //Conição falsa
         else
         {
-            SettingsInfoBar.Severity = EnumDormevanInfoBar.Ok;
+            SettingsInfoBar.Severity = EnumDormevanInfoBar.Success;
             SettingsInfoBar.Title = TextResource.Success;
             SettingsInfoBar.Message = TextResource.FormSaved;
 
@@ -239,8 +239,8 @@ internal partial class SettingsView : Page, INavigationViewModel, IDestructible,
             // one, selects the first (empty) option.
             HttpField.SelectedIndex = http switch
             {
-                TextResource.Http => 2,
-                TextResource.Https => 1,
+                TextResource.Http => 1,
+                TextResource.Https => 2,
                 _ => 0
             };
         }
