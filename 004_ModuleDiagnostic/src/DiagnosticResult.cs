@@ -74,8 +74,21 @@ public class DiagnosticResult
     public void Finish()
     {
         finished = true;
-        log?.WriteLog(LogLine($"Result: {resultCode}"));
-        log?.SetResult(resultCode.ToString());
+        if (log == null)
+            return;
+
+        log.WriteLog(LogLine($"Result: {resultCode}"));
+        // SetResult sets the last entry. A module whose submodules wrote entries after its Start
+        // (MemoryClusterDiagnostic) moves its own entry last first, after its submodules'.
+        List<JsonLogger.ModuleEntry> entries = log.GetJsonModuleLogs();
+        int own = entries.FindLastIndex(e => e.ParentModuleName == parentName && e.ModuleName == moduleName && e.DeviceId == deviceName);
+        if (own >= 0 && own < entries.Count - 1)
+        {
+            JsonLogger.ModuleEntry entry = entries[own];
+            entries.RemoveAt(own);
+            entries.Add(entry);
+        }
+        log.SetResult(resultCode.ToString());
     }
 
     public void Finish(ResultCodes code)

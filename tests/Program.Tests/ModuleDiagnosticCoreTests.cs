@@ -65,6 +65,10 @@ public class ModuleDiagnosticCoreTests
         Assert.DoesNotContain("WalkingInvOnes", ranAfterFirst);
         Assert.Contains("\"WalkingInvOnes\"", File.ReadAllText(saved));
         Assert.Equal(ResultCodes.DIAG_OK, unified.GetResult().GetResultCode());
+        // The cluster started before its tests wrote their entries; its own entry still gets its result.
+        var entries = unified.LogFile.GetJsonModuleLogs();
+        Assert.Equal(("Memória RAM", "DIAG_OK"), (entries[^1].ParentModuleName, entries[^1].Result));
+        Assert.All(entries, e => Assert.Equal("DIAG_OK", e.Result));
     }
 
     [Fact]
