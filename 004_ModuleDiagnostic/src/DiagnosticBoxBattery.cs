@@ -37,8 +37,8 @@ namespace ModuleDiagnostic
         /// Relative pack URIs of the form "/Assembly;component/path" point to a resource compiled
         /// into that assembly, not to a file on disk.
         /// </summary>
-        private readonly string BatteryStatusIcon = "/ModuleAgenteX86;component/Views/ViewResources/Icons/battery_status.png";
-        private readonly string BatteryStressTestIcon = "/ModuleAgenteX86;component/Views/ViewResources/Icons/battery_stress_test.png";
+        private readonly string BatteryStatusIcon = "/ModuleDiagnostic;component/Views/ViewResources/Icons/battery_status.png";
+        private readonly string BatteryStressTestIcon = "/ModuleDiagnostic;component/Views/ViewResources/Icons/battery_stress_test.png";
 
         private BatteryDeviceInfo BatteryInfo = null!;
 
@@ -660,7 +660,7 @@ namespace ModuleDiagnostic
                 FinalResult = new Image
                 {
                     Name = "resultDoneIcon",
-                    Source = new BitmapImage(new Uri("/ModuleAgenteX86;component/Views/ViewResources/Icons/check_circle.png", UriKind.Relative)),
+                    Source = new BitmapImage(new Uri("/ModuleDiagnostic;component/Views/ViewResources/Icons/check_circle.png", UriKind.Relative)),
                     Style = (Style)MainPage.FindResource("InternalSectionModuleIconStyle")
                 };
                 FinalResult.Visibility = Visibility.Visible;
