@@ -10,9 +10,14 @@
 // no instances (a machine without such a device); a property a query selects and an instance lacks
 // reads null. A missing file, a query of another form, or a property the object does not hold
 // throws ManagementException.
+// One method is answered, as the laptop display (a device) does: WmiSetBrightness(Timeout,
+// Brightness) on a root\WMI WmiMonitorBrightnessMethods instance writes Brightness into the
+// CurrentBrightness of the WmiMonitorBrightness instance of the same InstanceName in the file.
+// Any other method throws ManagementException.
 using System.Collections;
 using System.Globalization;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
 namespace System.Management;
@@ -65,6 +70,7 @@ public class ManagementObjectSearcher : IDisposable
         {
             var values = instance.EnumerateObject()
                 .ToDictionary(p => p.Name, p => ToClr(p.Value), StringComparer.OrdinalIgnoreCase);
+            var instanceName = values.GetValueOrDefault("InstanceName");
             if (where.Success && !(values.TryGetValue(where.Value, out var actual) && string.Equals(
                     Convert.ToString(actual, CultureInfo.InvariantCulture), query.Groups["value"].Value,
                     StringComparison.OrdinalIgnoreCase)))
@@ -73,7 +79,7 @@ public class ManagementObjectSearcher : IDisposable
             if (select != "*")
                 values = select.Split(',').Select(name => name.Trim()).ToDictionary(name => name,
                     name => values.GetValueOrDefault(name), StringComparer.OrdinalIgnoreCase);
-            objects.Add(new ManagementObject(values));
+            objects.Add(new ManagementObject(values, query.Groups["class"].Value, instanceName));
         }
 
         return new ManagementObjectCollection(objects);
@@ -141,9 +147,36 @@ public class ManagementBaseObject
 
 public class ManagementObject : ManagementBaseObject
 {
-    internal ManagementObject(Dictionary<string, object?> values) : base(values)
+    private readonly string _class;
+    private readonly object? _instanceName;
+
+    internal ManagementObject(Dictionary<string, object?> values, string className, object? instanceName) : base(values)
     {
+        _class = className;
+        _instanceName = instanceName;
     }
+
+    public object? InvokeMethod(string methodName, object[] args)
+    {
+        if (!_class.Equals("WmiMonitorBrightnessMethods", StringComparison.OrdinalIgnoreCase) ||
+            !methodName.Equals("WmiSetBrightness", StringComparison.OrdinalIgnoreCase) || args.Length != 2)
+            throw new ManagementException($"Method not found: {_class}.{methodName}");
+
+        var file = Environment.GetEnvironmentVariable("WMI_STAND_IN_FILE")!;
+        var root = JsonNode.Parse(File.ReadAllText(file))!.AsObject();
+        var displays = Member(root, @"root\WMI") is JsonObject ns ? Member(ns, "WmiMonitorBrightness") as JsonArray : null;
+        foreach (var display in displays?.OfType<JsonObject>() ?? [])
+        {
+            if (Equals(Member(display, "InstanceName")?.GetValue<string>(), _instanceName))
+                display[Member(display, "CurrentBrightness")?.GetPropertyName() ?? "CurrentBrightness"] = Convert.ToByte(args[1]);
+        }
+
+        File.WriteAllText(file, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        return null;
+    }
+
+    private static JsonNode? Member(JsonObject parent, string name) =>
+        parent.FirstOrDefault(p => p.Key.Equals(name, StringComparison.OrdinalIgnoreCase)).Value;
 }
 
 public class PropertyDataCollection

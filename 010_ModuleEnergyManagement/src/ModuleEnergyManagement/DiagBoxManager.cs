@@ -1,6 +1,4 @@
 using ModuleDiagnostic;
-using ModuleEnergyManagement.Model;
-using ModuleEnergyManagement.ViewModels;
 using NAudio.Wave;
 using System.IO.Enumeration;
 using System.Windows.Controls;

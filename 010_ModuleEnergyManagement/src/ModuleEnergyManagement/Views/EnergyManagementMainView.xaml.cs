@@ -1,7 +1,8 @@
 using InfrastructureShared.Constants;
 using ModuleEnergyManagement.Brightness;
 using ModuleEnergyManagement.SmartCharger;
-using ModuleEnergyManagement.Views.ViewResources.GenericSmartDialogBox;
+using ModuleDiagnostic.Views.ViewResources.UiElements;
+using static ModuleDiagnostic.Views.ViewResources.UiElements.GenericSmartDialogBox;
 using Prism.Events;
 using System;
 using System.Diagnostics;

@@ -1,0 +1,30 @@
+using System.Text.Json.Serialization;
+
+namespace ModuleEnergyManagement.Brightness;
+
+/// <summary>
+/// What ModulesConfig/brigthness_settings.json holds. Loaded is true for settings read from that
+/// file and false for those made in code; it is not written.
+/// </summary>
+public class BrightnessSettings
+{
+    public BrightnessSettings(bool brightnessControlChecked, int brightnessLevel, int brightnessLevelConnected)
+    {
+        BrightnessControlChecked = brightnessControlChecked;
+        BrightnessLevel = brightnessLevel;
+        BrightnessLevelConnected = brightnessLevelConnected;
+    }
+
+    [JsonConstructor]
+    private BrightnessSettings()
+    {
+        Loaded = true;
+    }
+
+    public bool BrightnessControlChecked { get; set; }
+    public int BrightnessLevel { get; set; }
+    public int BrightnessLevelConnected { get; set; }
+
+    [JsonIgnore]
+    public bool Loaded { get; }
+}

@@ -1,0 +1,98 @@
+using System.Reflection;
+using ControlCenterSollelor.Constants;
+using InfrastructureShared.Constants;
+using InfrastructureShared.Models;
+using ModuleEnergyManagement;
+using ModuleEnergyManagement.Brightness;
+using ModuleEnergyManagement.SmartCharger;
+
+namespace Program.Tests;
+
+/// <summary>The energy module (010): its settings, brightness, smart charger, and the app's module check.</summary>
+public class ModuleEnergyManagementTests
+{
+    private const string Display = """{ "InstanceName": "DISPLAY\\BOE0868\\4&1&UID8388688_0" }""";
+
+    private static void UseWmi(string json)
+    {
+        var file = Path.Combine(TestEnv.NewTempDir(), "wmi.json");
+        File.WriteAllText(file, json);
+        Environment.SetEnvironmentVariable("WMI_STAND_IN_FILE", file);
+    }
+
+    [Fact]
+    public void Controller_SavesBrightnessAndSmartCharger_AndANewControllerLoadsThemFromModulesConfig()
+    {
+        TestEnv.UseFreshUserData();
+        LogContext.Instance.InitLogContext(Project.GetPathDirectoryAppDataLocal(""));
+        var controller = new EnergyManagementController();
+        controller.SaveBrightnessSetting(55, 90, true);
+        controller.SaveSmartChargerSetting(70, true);
+
+        var folder = Project.GetPathDirectoryAppDataLocal("ModulesConfig");
+        Assert.True(File.Exists(Path.Combine(folder, "brigthness_settings.json")));
+        Assert.True(File.Exists(Path.Combine(folder, "smartcharger_settings.json")));
+
+        // As at the app's next start: the in-code defaults, which nothing has loaded yet.
+        var fields = typeof(EnergyManagementController);
+        fields.GetField("BrightnessSettingSave", BindingFlags.NonPublic | BindingFlags.Static)!
+            .SetValue(null, new BrightnessSettings(false, 80, 80));
+        fields.GetField("SmartChargerSettingSave", BindingFlags.NonPublic | BindingFlags.Static)!
+            .SetValue(null, new SmartChargerSettings(false, 80));
+        var next = new EnergyManagementController();
+
+        Assert.Equal((true, 55, 90), (next.GetBrightnessCheckedState(), next.GetBrightnessLevel(), next.GetBrightnessLevelConnected()));
+        Assert.Equal((true, 70), (next.GetSmartChargerCheckedState(), next.GetSmartChargerLevel()));
+    }
+
+    [Fact]
+    public void BrightnessController_ReadsTheDisplaysLevel_AndASetLevelIsReadBack_WithoutThrowingWhereUnsupported()
+    {
+        UseWmi($$"""
+            { "root\\WMI": {
+                "WmiMonitorBrightness": [ { "InstanceName": "DISPLAY\\BOE0868\\4&1&UID8388688_0", "CurrentBrightness": 40 } ],
+                "WmiMonitorBrightnessMethods": [ {{Display}} ] } }
+            """);
+        BrightnessController.CheckBrightnessMethodsAvailability();
+        Assert.Equal(40, BrightnessController.GetCurrentBrightness());
+        BrightnessController.SetBrightnessLevel(65);
+        Assert.Equal(65, BrightnessController.GetCurrentBrightness());
+
+        // A monitor without the brightness classes.
+        UseWmi("""{ "root\\CIMV2": { "Win32_BIOS": [ { "SerialNumber": "X1" } ] } }""");
+        BrightnessController.CheckBrightnessMethodsAvailability();
+        BrightnessController.SetBrightnessLevel(30);
+        Assert.Equal(0, BrightnessController.GetCurrentBrightness());
+    }
+
+    [Fact]
+    public void SmartChargerController_IsUnavailableWithoutTheChargersFirmwareInterface()
+    {
+        UseWmi($$"""{ "root\\WMI": { "WmiMonitorBrightnessMethods": [ {{Display}} ] } }""");
+        SmartChargerController.CheckSmartChargerAvailability();
+        Assert.False(SmartChargerController.SmartChargerAvailable);
+        SmartChargerController.SetSmartCharger(80);
+
+        UseWmi("""{ "root\\WMI": { "SmartChargerFirmware": [ { "InstanceName": "ACPI\\PNP0C14\\0_0" } ] } }""");
+        SmartChargerController.CheckSmartChargerAvailability();
+        Assert.True(SmartChargerController.SmartChargerAvailable);
+    }
+
+    [Fact]
+    public void BuiltModule_InTheAppsModulesFolder_PassesTheAppsModuleCheck()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Program.sln")))
+            root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root))!;
+        var output = Path.GetRelativePath(Path.Combine(root, "tests", "Program.Tests"), AppContext.BaseDirectory);
+        var dll = Path.Combine(root, "008_ControlCenterSollelor", output, "Modules", "ModuleEnergyManagement.dll");
+
+        // As 008 App.ConfigureModuleCatalog does.
+        var assembly = Assembly.LoadFrom(dll);
+        var attribute = Assert.IsAssignableFrom<CustomAttributeAssembly>(
+            Attribute.GetCustomAttribute(assembly, typeof(CustomAttributeAssembly)));
+        var className = ModuleSignatures.ValidateSignature(attribute.Signature, attribute.ModuleClassName);
+        Assert.NotNull(assembly.GetType($"{attribute.NamespaceProject}.{className}"));
+        Assert.Equal(("EnergyManagementMainView", "battery.png"), (attribute.DefaultPageView, attribute.MenuIconName));
+    }
+}
