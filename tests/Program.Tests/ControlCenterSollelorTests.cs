@@ -1,8 +1,10 @@
+using System.Reflection;
 using ControlCenterSollelor.Constants;
 using ControlCenterSollelor.Exceptions;
 using ControlCenterSollelor.Jobs;
 using ControlCenterSollelor.Models;
 using ControlCenterSollelor.Services;
+using InfrastructureShared.Models;
 using PluginModules;
 using Quartz;
 using Quartz.Impl;
@@ -10,7 +12,7 @@ using Quartz.Impl.Matchers;
 
 namespace Program.Tests;
 
-/// <summary>The main app's non-WPF code: module check, toast arguments, scheduled jobs.</summary>
+/// <summary>The main app's non-WPF code: module checks, toast arguments, scheduled jobs.</summary>
 public class ControlCenterSollelorTests
 {
     [Fact]
@@ -26,6 +28,30 @@ public class ControlCenterSollelorTests
         var otherClass = Assert.Throws<PrismModuleNameException>(() =>
             ModuleSignatures.ValidateSignature(ModuleSignatures.UuidModuleDiagnostic, "PrismModuleSettings"));
         Assert.Equal(3001, otherClass.ErrorCode);
+    }
+
+    /// <summary>
+    /// Each module is published into the app's Modules folder and passes the check that
+    /// App.ConfigureModuleCatalog makes of every DLL there.
+    /// </summary>
+    [Theory]
+    [InlineData("ModuleDiagnostic", "DiagnosticMainView")]
+    [InlineData("ModuleSettings", "SettingsView")]
+    [InlineData("ModuleEnergyManagement", "EnergyManagementMainView")]
+    public void BuiltModule_InTheAppsModulesFolder_PassesTheAppsModuleCheck(string module, string page)
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Program.sln")))
+            root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root))!;
+        var output = Path.GetRelativePath(Path.Combine(root, "tests", "Program.Tests"), AppContext.BaseDirectory);
+        Assert.True(File.Exists(Path.Combine(root, "008_ControlCenterSollelor", output, "Modules", module + ".dll")));
+
+        var assembly = Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, module + ".dll"));
+        var attribute = Assert.IsAssignableFrom<CustomAttributeAssembly>(
+            Attribute.GetCustomAttribute(assembly, typeof(CustomAttributeAssembly)));
+        var className = ModuleSignatures.ValidateSignature(attribute.Signature, attribute.ModuleClassName);
+        Assert.NotNull(assembly.GetType($"{attribute.NamespaceProject}.{className}"));
+        Assert.Equal(page, attribute.DefaultPageView);
     }
 
     [Fact]

@@ -1,18 +1,15 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.IO.Compression;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using ControlCenterSollelor.Constants;
-using InfrastructureShared.Models;
 using ModuleDiagnostic;
 
 namespace Program.Tests;
 
 /// <summary>
 /// What the diagnostics page sets going: a run through DiagnosticWorker, the log buttons' LogContext
-/// calls, and the app's check of the built module.
+/// calls.
 /// </summary>
 public class ModuleDiagnosticPageTests
 {
@@ -119,18 +116,5 @@ public class ModuleDiagnosticPageTests
         var run = Path.GetFileName(Assert.Single(Directory.GetDirectories(logs), d => Path.GetFileName(d) != "tmp"));
         Assert.Contains(zip.Entries, e => e.FullName == $"{run}/done.log");
         Assert.Contains(zip.Entries, e => e.FullName == "tmp/current.log");
-    }
-
-    [Fact]
-    public void BuiltModule_PassesTheAppsModuleCheck()
-    {
-        // As the app does for each DLL in its Modules folder.
-        var module = Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "ModuleDiagnostic.dll"));
-        var attribute = (CustomAttributeAssembly)Attribute.GetCustomAttribute(module, typeof(CustomAttributeAssembly))!;
-
-        var className = ModuleSignatures.ValidateSignature(attribute.Signature, attribute.ModuleClassName);
-
-        Assert.NotNull(module.GetType($"{attribute.NamespaceProject}.{className}"));
-        Assert.Equal(nameof(ModuleDiagnostic.Views.DiagnosticMainView), attribute.DefaultPageView);
     }
 }

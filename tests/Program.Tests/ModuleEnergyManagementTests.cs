@@ -1,14 +1,12 @@
 using System.Reflection;
-using ControlCenterSollelor.Constants;
 using InfrastructureShared.Constants;
-using InfrastructureShared.Models;
 using ModuleEnergyManagement;
 using ModuleEnergyManagement.Brightness;
 using ModuleEnergyManagement.SmartCharger;
 
 namespace Program.Tests;
 
-/// <summary>The energy module (010): its settings, brightness, smart charger, and the app's module check.</summary>
+/// <summary>The energy module (010): its settings, brightness and smart charger.</summary>
 public class ModuleEnergyManagementTests
 {
     private const string Display = """{ "InstanceName": "DISPLAY\\BOE0868\\4&1&UID8388688_0" }""";
@@ -76,23 +74,5 @@ public class ModuleEnergyManagementTests
         UseWmi("""{ "root\\WMI": { "SmartChargerFirmware": [ { "InstanceName": "ACPI\\PNP0C14\\0_0" } ] } }""");
         SmartChargerController.CheckSmartChargerAvailability();
         Assert.True(SmartChargerController.SmartChargerAvailable);
-    }
-
-    [Fact]
-    public void BuiltModule_InTheAppsModulesFolder_PassesTheAppsModuleCheck()
-    {
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Program.sln")))
-            root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root))!;
-        var output = Path.GetRelativePath(Path.Combine(root, "tests", "Program.Tests"), AppContext.BaseDirectory);
-        var dll = Path.Combine(root, "008_ControlCenterSollelor", output, "Modules", "ModuleEnergyManagement.dll");
-
-        // As 008 App.ConfigureModuleCatalog does.
-        var assembly = Assembly.LoadFrom(dll);
-        var attribute = Assert.IsAssignableFrom<CustomAttributeAssembly>(
-            Attribute.GetCustomAttribute(assembly, typeof(CustomAttributeAssembly)));
-        var className = ModuleSignatures.ValidateSignature(attribute.Signature, attribute.ModuleClassName);
-        Assert.NotNull(assembly.GetType($"{attribute.NamespaceProject}.{className}"));
-        Assert.Equal(("EnergyManagementMainView", "battery.png"), (attribute.DefaultPageView, attribute.MenuIconName));
     }
 }

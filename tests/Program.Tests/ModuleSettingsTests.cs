@@ -1,6 +1,3 @@
-using System.Reflection;
-using ControlCenterSollelor.Constants;
-using InfrastructureShared.Models;
 using ModuleSettings.Resources;
 using LibraryProxy = GeneralLibrary.ProxyService;
 using PluginProxy = PluginModules.Services.ProxyService;
@@ -8,7 +5,7 @@ using SettingsProxy = ModuleSettings.Services.ProxyService;
 
 namespace Program.Tests;
 
-/// <summary>The settings module's proxy form storage and the app's check of the built module.</summary>
+/// <summary>The settings module's proxy form storage.</summary>
 public class ModuleSettingsTests
 {
     [Fact]
@@ -45,18 +42,5 @@ public class ModuleSettingsTests
             Assert.False(PluginProxy.ProxyIsSetUp());
             Assert.False(LibraryProxy.ProxyIsSetUp());
         }
-    }
-
-    [Fact]
-    public void BuiltModule_PassesTheAppsModuleCheck()
-    {
-        // As the app does for each DLL in its Modules folder.
-        var module = Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "ModuleSettings.dll"));
-        var attribute = (CustomAttributeAssembly)Attribute.GetCustomAttribute(module, typeof(CustomAttributeAssembly))!;
-
-        var className = ModuleSignatures.ValidateSignature(attribute.Signature, attribute.ModuleClassName);
-
-        Assert.NotNull(module.GetType($"{attribute.NamespaceProject}.{className}"));
-        Assert.Equal(nameof(ModuleSettings.Views.SettingsView), attribute.DefaultPageView);
     }
 }
