@@ -9,21 +9,11 @@ namespace Program.Tests;
 /// </summary>
 public class ModuleDiagnosticDevicesTests
 {
-    private static string UseWmi(string dir, string json)
-    {
-        var file = Path.Combine(dir, "wmi.json");
-        // Written whole and then moved, so a scan running meanwhile never reads half a file.
-        File.WriteAllText(file + ".new", json);
-        File.Move(file + ".new", file, overwrite: true);
-        Environment.SetEnvironmentVariable("WMI_STAND_IN_FILE", file);
-        return file;
-    }
-
     [Fact]
     public void CoreListFromWmiBuildsOneModulePerDeviceAndStorageFollowsTheFixedVolumes()
     {
         var dir = ModuleDiagnosticCoreTests.NewRun();
-        UseWmi(dir, """
+        TestEnv.UseWmi(dir, """
             {"root\\CIMV2": {
               "Win32_DiskDrive": [{"Index": 0, "DeviceID": "\\\\.\\PHYSICALDRIVE0", "Caption": "SSD 512GB", "PNPDeviceID": "SCSI\\DISK&VEN_NVME\\1"}],
               "Win32_DiskPartition": [{"DeviceID": "Disk #0, Partition #0", "DiskIndex": 0}, {"DeviceID": "Disk #0, Partition #1", "DiskIndex": 0}],
@@ -100,7 +90,7 @@ public class ModuleDiagnosticDevicesTests
     public void BatteryTestRunsThenFinishesAndFailsABatteryThatDrainsFasterThanItsRate()
     {
         var dir = ModuleDiagnosticCoreTests.NewRun();
-        UseWmi(dir, BatteryWmi.Replace("REMAINING", "36000"));
+        TestEnv.UseWmi(dir, BatteryWmi.Replace("REMAINING", "36000"));
         var info = new BatteryDeviceInfo();
         // As HardwareDetection's battery scan sets it up.
         BatteryDataShare.BatteryInfo = info;
@@ -127,7 +117,7 @@ public class ModuleDiagnosticDevicesTests
 
         battery.Reset();
         // 9 W for well under a second drains nothing measurable, yet the gauge drops to 60 %.
-        Assert.Equal(ResultCodes.DIAG_ERROR, RunWhileRunning(() => UseWmi(dir, BatteryWmi.Replace("REMAINING", "27000"))));
+        Assert.Equal(ResultCodes.DIAG_ERROR, RunWhileRunning(() => TestEnv.UseWmi(dir, BatteryWmi.Replace("REMAINING", "27000"))));
         Assert.Equal(["A bateria descarregou mais rápido do que o esperado."], test.GetResult().GetFailLogs());
     }
 
@@ -167,7 +157,7 @@ public class ModuleDiagnosticDevicesTests
     public void NvmeHealthIsReadForTheDiskNumber()
     {
         var dir = ModuleDiagnosticCoreTests.NewRun();
-        UseWmi(dir, """
+        TestEnv.UseWmi(dir, """
             {"root\\Microsoft\\Windows\\Storage": {"MSFT_PhysicalDisk": [
               {"DeviceId": "0", "FriendlyName": "NVMe A", "HealthStatus": 0},
               {"DeviceId": "1", "FriendlyName": "NVMe B", "HealthStatus": 2}]}}

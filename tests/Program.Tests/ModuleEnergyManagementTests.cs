@@ -11,13 +11,6 @@ public class ModuleEnergyManagementTests
 {
     private const string Display = """{ "InstanceName": "DISPLAY\\BOE0868\\4&1&UID8388688_0" }""";
 
-    private static void UseWmi(string json)
-    {
-        var file = Path.Combine(TestEnv.NewTempDir(), "wmi.json");
-        File.WriteAllText(file, json);
-        Environment.SetEnvironmentVariable("WMI_STAND_IN_FILE", file);
-    }
-
     [Fact]
     public void Controller_SavesBrightnessAndSmartCharger_AndANewControllerLoadsThemFromModulesConfig()
     {
@@ -46,7 +39,7 @@ public class ModuleEnergyManagementTests
     [Fact]
     public void BrightnessController_ReadsTheDisplaysLevel_AndASetLevelIsReadBack_WithoutThrowingWhereUnsupported()
     {
-        UseWmi($$"""
+        TestEnv.UseWmi(TestEnv.NewTempDir(), $$"""
             { "root\\WMI": {
                 "WmiMonitorBrightness": [ { "InstanceName": "DISPLAY\\BOE0868\\4&1&UID8388688_0", "CurrentBrightness": 40 } ],
                 "WmiMonitorBrightnessMethods": [ {{Display}} ] } }
@@ -57,7 +50,7 @@ public class ModuleEnergyManagementTests
         Assert.Equal(65, BrightnessController.GetCurrentBrightness());
 
         // A monitor without the brightness classes.
-        UseWmi("""{ "root\\CIMV2": { "Win32_BIOS": [ { "SerialNumber": "X1" } ] } }""");
+        TestEnv.UseWmi(TestEnv.NewTempDir(), """{ "root\\CIMV2": { "Win32_BIOS": [ { "SerialNumber": "X1" } ] } }""");
         BrightnessController.CheckBrightnessMethodsAvailability();
         BrightnessController.SetBrightnessLevel(30);
         Assert.Equal(0, BrightnessController.GetCurrentBrightness());
@@ -66,12 +59,12 @@ public class ModuleEnergyManagementTests
     [Fact]
     public void SmartChargerController_IsUnavailableWithoutTheChargersFirmwareInterface()
     {
-        UseWmi($$"""{ "root\\WMI": { "WmiMonitorBrightnessMethods": [ {{Display}} ] } }""");
+        TestEnv.UseWmi(TestEnv.NewTempDir(), $$"""{ "root\\WMI": { "WmiMonitorBrightnessMethods": [ {{Display}} ] } }""");
         SmartChargerController.CheckSmartChargerAvailability();
         Assert.False(SmartChargerController.SmartChargerAvailable);
         SmartChargerController.SetSmartCharger(80);
 
-        UseWmi("""{ "root\\WMI": { "SmartChargerFirmware": [ { "InstanceName": "ACPI\\PNP0C14\\0_0" } ] } }""");
+        TestEnv.UseWmi(TestEnv.NewTempDir(), """{ "root\\WMI": { "SmartChargerFirmware": [ { "InstanceName": "ACPI\\PNP0C14\\0_0" } ] } }""");
         SmartChargerController.CheckSmartChargerAvailability();
         Assert.True(SmartChargerController.SmartChargerAvailable);
     }

@@ -27,6 +27,16 @@ public static class TestEnv
         return dir;
     }
 
+    /// <summary>Points the WMI stand-in at a machine description written into dir.</summary>
+    public static void UseWmi(string dir, string json)
+    {
+        var file = Path.Combine(dir, "wmi.json");
+        // Written whole and then moved, so a scan running meanwhile never reads half a file.
+        File.WriteAllText(file + ".new", json);
+        File.Move(file + ".new", file, overwrite: true);
+        Environment.SetEnvironmentVariable("WMI_STAND_IN_FILE", file);
+    }
+
     /// <summary>
     /// A one-request HTTP server on loopback: it answers with the given body and hands back the
     /// request line it received.
