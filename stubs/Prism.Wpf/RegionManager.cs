@@ -2,7 +2,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using System.Windows.Navigation;
 using Prism.Navigation;
 using Unity;
 
@@ -12,7 +11,7 @@ namespace Prism.Regions;
 
 /// <summary>
 /// A ContentControl becomes a region through the attached RegionName. RequestNavigate shows the
-/// view registered under the name there (a Page inside a Frame, the only parent a Page takes).
+/// view registered under the name there, as the host's Content.
 /// A view is reused while the region keeps it; the view navigated away from is dropped and
 /// destroyed when its KeepAlive is false.
 /// </summary>
@@ -42,22 +41,20 @@ public class RegionManager : IRegionManager
         var region = Regions[regionName];
         if (region.ActiveName == source) return;
 
-        if (!region.Views.TryGetValue(source, out var entry))
+        if (!region.Views.TryGetValue(source, out var view))
         {
             // An unknown view name fails the navigation and leaves the region as it is.
             if (!_container.IsRegistered(typeof(object), source)) return;
-            var view = _container.Resolve<object>(source);
-            var hosted = view is Page ? new Frame { Content = view, NavigationUIVisibility = NavigationUIVisibility.Hidden } : view;
-            entry = (view, hosted);
-            region.Views[source] = entry;
+            view = _container.Resolve<object>(source);
+            region.Views[source] = view;
         }
 
         var previousName = region.ActiveName;
-        region.Host.Content = entry.Hosted;
+        region.Host.Content = view;
         region.ActiveName = source;
 
         if (previousName is null) return;
-        var previous = region.Views[previousName].View;
+        var previous = region.Views[previousName];
         if (previous is IRegionMemberLifetime { KeepAlive: false })
         {
             region.Views.Remove(previousName);
@@ -69,7 +66,7 @@ public class RegionManager : IRegionManager
     {
         public ContentControl Host { get; } = host;
 
-        public Dictionary<string, (object View, object Hosted)> Views { get; } = new();
+        public Dictionary<string, object> Views { get; } = new();
 
         public string? ActiveName { get; set; }
     }
