@@ -10,9 +10,11 @@
 // no instances (a machine without such a device); a property a query selects and an instance lacks
 // reads null. A missing file, a query of another form, or a property the object does not hold
 // throws ManagementException.
-// One method is answered, as the laptop display (a device) does: WmiSetBrightness(Timeout,
-// Brightness) on a root\WMI WmiMonitorBrightnessMethods instance writes Brightness into the
-// CurrentBrightness of the WmiMonitorBrightness instance of the same InstanceName in the file.
+// Two methods are answered, as the devices do, by writing into the file: WmiSetBrightness(Timeout,
+// Brightness) on a root\WMI WmiMonitorBrightnessMethods instance (the laptop display) writes
+// Brightness into the CurrentBrightness of the WmiMonitorBrightness instance of the same
+// InstanceName; SetChargeLimit(Level) on a root\WMI SmartChargerFirmware instance (the battery
+// charger) writes Level into that instance's ChargeLimit, so a later query reads it back.
 // Any other method throws ManagementException.
 using System.Collections;
 using System.Globalization;
@@ -158,17 +160,24 @@ public class ManagementObject : ManagementBaseObject
 
     public object? InvokeMethod(string methodName, object[] args)
     {
-        if (!_class.Equals("WmiMonitorBrightnessMethods", StringComparison.OrdinalIgnoreCase) ||
-            !methodName.Equals("WmiSetBrightness", StringComparison.OrdinalIgnoreCase) || args.Length != 2)
+        // Method class and name → the class and property it writes, and the argument written.
+        (string Class, string Method, int Arguments, string Target, string Property, int Value)[] methods =
+        [
+            ("WmiMonitorBrightnessMethods", "WmiSetBrightness", 2, "WmiMonitorBrightness", "CurrentBrightness", 1),
+            ("SmartChargerFirmware", "SetChargeLimit", 1, "SmartChargerFirmware", "ChargeLimit", 0),
+        ];
+        var method = methods.FirstOrDefault(m => m.Class.Equals(_class, StringComparison.OrdinalIgnoreCase) &&
+            m.Method.Equals(methodName, StringComparison.OrdinalIgnoreCase) && m.Arguments == args.Length);
+        if (method.Class is null)
             throw new ManagementException($"Method not found: {_class}.{methodName}");
 
         var file = Environment.GetEnvironmentVariable("WMI_STAND_IN_FILE")!;
         var root = JsonNode.Parse(File.ReadAllText(file))!.AsObject();
-        var displays = Member(root, @"root\WMI") is JsonObject ns ? Member(ns, "WmiMonitorBrightness") as JsonArray : null;
-        foreach (var display in displays?.OfType<JsonObject>() ?? [])
+        var targets = Member(root, @"root\WMI") is JsonObject ns ? Member(ns, method.Target) as JsonArray : null;
+        foreach (var target in targets?.OfType<JsonObject>() ?? [])
         {
-            if (Equals(Member(display, "InstanceName")?.GetValue<string>(), _instanceName))
-                display[Member(display, "CurrentBrightness")?.GetPropertyName() ?? "CurrentBrightness"] = Convert.ToByte(args[1]);
+            if (Equals(Member(target, "InstanceName")?.GetValue<string>(), _instanceName))
+                target[Member(target, method.Property)?.GetPropertyName() ?? method.Property] = Convert.ToByte(args[method.Value]);
         }
 
         File.WriteAllText(file, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));

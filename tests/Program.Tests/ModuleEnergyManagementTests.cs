@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Text.Json.Nodes;
 using InfrastructureShared.Constants;
 using ModuleEnergyManagement;
 using ModuleEnergyManagement.Brightness;
@@ -57,15 +58,23 @@ public class ModuleEnergyManagementTests
     }
 
     [Fact]
-    public void SmartChargerController_IsUnavailableWithoutTheChargersFirmwareInterface()
+    public void SmartChargerController_SetsTheChargeLimitThroughTheFirmware_AndIsUnavailableWithoutIt()
     {
         TestEnv.UseWmi(TestEnv.NewTempDir(), $$"""{ "root\\WMI": { "WmiMonitorBrightnessMethods": [ {{Display}} ] } }""");
         SmartChargerController.CheckSmartChargerAvailability();
         Assert.False(SmartChargerController.SmartChargerAvailable);
         SmartChargerController.SetSmartCharger(80);
 
-        TestEnv.UseWmi(TestEnv.NewTempDir(), """{ "root\\WMI": { "SmartChargerFirmware": [ { "InstanceName": "ACPI\\PNP0C14\\0_0" } ] } }""");
+        var dir = TestEnv.NewTempDir();
+        TestEnv.UseWmi(dir, """{ "root\\WMI": { "SmartChargerFirmware": [ { "InstanceName": "ACPI\\PNP0C14\\0_0" } ] } }""");
         SmartChargerController.CheckSmartChargerAvailability();
         Assert.True(SmartChargerController.SmartChargerAvailable);
+        int? ChargeLimit() => (int?)JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "wmi.json")))!
+            ["root\\WMI"]!["SmartChargerFirmware"]![0]!["ChargeLimit"];
+        SmartChargerController.SetSmartCharger(70);
+        Assert.Equal(70, ChargeLimit());
+        // What the page sends when the toggle is switched off.
+        SmartChargerController.SetSmartCharger(0);
+        Assert.Equal(0, ChargeLimit());
     }
 }
