@@ -10,7 +10,8 @@ namespace ModuleDiagnostic.Views
     /// <summary>
     /// The diagnostics page. DiagnosticMonitor detects the devices on its own thread and fills the
     /// page through its dispatcher; the buttons here start and stop runs through the monitor.
-    /// Leaving the page (KeepAlive false) destroys it, which ends the monitor's polling.
+    /// Leaving the page (KeepAlive false) destroys it, which stops a run in progress and ends the
+    /// monitor's polling.
     /// </summary>
     public partial class DiagnosticMainView : Page, INavigationViewModel
     {
@@ -33,6 +34,10 @@ namespace ModuleDiagnostic.Views
 
         public void Destroy()
         {
+            if (Monitor.GetIsJobStarted())
+            {
+                Monitor.StopDiagnostic();
+            }
             Monitor.Cancel();
         }
 
