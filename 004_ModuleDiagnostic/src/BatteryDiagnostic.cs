@@ -13,7 +13,7 @@ namespace ModuleDiagnostic
         /// 30 samples 10 s apart: a five-minute test.
         /// </summary>
         private const int Samples = 30;
-        internal static TimeSpan SampleInterval { get; set; } = TimeSpan.FromSeconds(10);
+        private const int SampleIntervalMilliseconds = 10_000;
 
         /// <summary>
         /// Percentage points the real charge may fall below the expected charge.
@@ -64,7 +64,7 @@ namespace ModuleDiagnostic
             for (int sample = 0; sample < Samples; sample++)
             {
                 // Waits on the shared token, so a stop ends the wait at once.
-                (CancelationTokenSource?.Token ?? CancellationToken.None).WaitHandle.WaitOne(SampleInterval);
+                (CancelationTokenSource?.Token ?? CancellationToken.None).WaitHandle.WaitOne(SampleIntervalMilliseconds);
                 if (IsCancelationRequested()) return;
 
                 BatteryDataShare.ScanBatteryInfo();

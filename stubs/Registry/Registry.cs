@@ -8,7 +8,6 @@ namespace Microsoft.Win32;
 public static class Registry
 {
     public static readonly RegistryKey CurrentUser = new("HKEY_CURRENT_USER", true);
-    public static readonly RegistryKey LocalMachine = new("HKEY_LOCAL_MACHINE", true);
 }
 
 public sealed class RegistryKey : IDisposable
@@ -22,8 +21,6 @@ public sealed class RegistryKey : IDisposable
         _path = path;
         _writable = writable;
     }
-
-    public string Name => _path;
 
     private static string Root =>
         Environment.GetEnvironmentVariable("REGISTRY_STAND_IN_DIR") is { Length: > 0 } dir

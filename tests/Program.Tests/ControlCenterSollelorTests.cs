@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.Loader;
 using ControlCenterSollelor.Constants;
 using ControlCenterSollelor.Exceptions;
 using ControlCenterSollelor.Jobs;
@@ -44,9 +45,10 @@ public class ControlCenterSollelorTests
         while (!File.Exists(Path.Combine(root, "Program.sln")))
             root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root))!;
         var output = Path.GetRelativePath(Path.Combine(root, "tests", "Program.Tests"), AppContext.BaseDirectory);
-        Assert.True(File.Exists(Path.Combine(root, "008_ControlCenterSollelor", output, "Modules", module + ".dll")));
+        var file = Path.Combine(root, "008_ControlCenterSollelor", output, "Modules", module + ".dll");
 
-        var assembly = Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, module + ".dll"));
+        // Loaded on its own, as in the app's process, where no other copy of the module is loaded.
+        var assembly = new AssemblyLoadContext(module).LoadFromAssemblyPath(file);
         var attribute = Assert.IsAssignableFrom<CustomAttributeAssembly>(
             Attribute.GetCustomAttribute(assembly, typeof(CustomAttributeAssembly)));
         var className = ModuleSignatures.ValidateSignature(attribute.Signature, attribute.ModuleClassName);

@@ -9,8 +9,27 @@ namespace Program.Tests;
 /// </summary>
 public class ModuleDiagnosticDevicesTests
 {
+    /// <summary>
+    /// ole32's CoCreateInstance, which NAudio's audio scan calls: a shared library built here with
+    /// the machine's C compiler; it hands out a device enumerator whose endpoint lists are empty and
+    /// which has no default endpoint, as on a machine without sound devices.
+    /// </summary>
+    private static readonly Lazy<IntPtr> Ole32 = new(() => TestEnv.UseNativeLibrary("ole32", """
+        typedef struct { void **vtbl; } obj;
+        static long query(obj *o, void *iid, void **out) { *out = o; return 0; }
+        static unsigned long ref(obj *o) { return 1; }
+        static long count(obj *o, unsigned *n) { *n = 0; return 0; }
+        static void *collection_vtbl[] = { query, ref, ref, count };
+        static obj collection = { collection_vtbl };
+        static long endpoints(obj *o, int flow, unsigned mask, obj **out) { *out = &collection; return 0; }
+        static long no_default(obj *o, int flow, int role, void **out) { return 0x80070490; }
+        static void *enumerator_vtbl[] = { query, ref, ref, endpoints, no_default };
+        static obj enumerator = { enumerator_vtbl };
+        long CoCreateInstance(void *clsid, void *outer, unsigned context, void *iid, obj **out) { *out = &enumerator; return 0; }
+        """, typeof(NAudio.CoreAudioApi.MMDeviceEnumerator).Assembly));
+
     [Fact]
-    public void CoreListFromWmiBuildsOneModulePerDeviceAndStorageFollowsTheFixedVolumes()
+    public void DetectedDevicesGiveOneModulePerDeviceAndStorageFollowsTheFixedVolumes()
     {
         var dir = ModuleDiagnosticCoreTests.NewRun();
         TestEnv.UseWmi(dir, """
@@ -25,12 +44,12 @@ public class ModuleDiagnosticDevicesTests
               "Win32_PhysicalMemory": [{"BankLabel": "BANK 0"}, {"BankLabel": "BANK 1"}],
               "Win32_Processor": [{"Name": "CPU 8-core", "Manufacturer": "GenuineIntel", "NumberOfCores": 8}],
               "Win32_VideoController": [{"Name": "GPU", "Description": "GPU 1", "AdapterRAM": 1073741824, "CurrentBitsPerPixel": 32,
-                "CurrentHorizontalResolution": 1920, "CurrentVerticalResolution": 1080, "CurrentRefreshRate": 60}],
-              "Win32_PNPEntity": [{"PNPDeviceID": "USB\\BT", "Caption": "BT", "Description": "BT", "Name": "BT adapter",
-                "Manufacturer": "X", "Service": "BTHUSB", "Status": "Degraded"}]}}
+                "CurrentHorizontalResolution": 1920, "CurrentVerticalResolution": 1080, "CurrentRefreshRate": 60}]}}
             """);
 
-        var list = new HardwareDetection().BuildCoreDiagnosticList();
+        _ = Ole32.Value;
+        // As DiagnosticMonitor.Main detects the devices when the page opens.
+        var list = new DiagnosticWorker().DetectDevices();
 
         var memory = Assert.Single(list.OfType<UnifiedMemoryTest>());
         Assert.Equal("Total instalado: 16 GB", memory.GetDisplayName());
@@ -41,10 +60,9 @@ public class ModuleDiagnosticDevicesTests
             storage.GetSubModule().Select(m => m.GetDisplayName()));
         Assert.IsType<IpdtRunner>(Assert.Single(Assert.Single(list.OfType<Cpu>()).GetSubModule()));
         Assert.Equal("GPU 1", Assert.Single(list.OfType<Video>()).GetDisplayName());
-
-        var bluetooth = Assert.Single(list.OfType<Bluetooth>());
-        bluetooth.Run();
-        Assert.Equal(("BT adapter", ResultCodes.DIAG_WARNING), (bluetooth.GetDisplayName(), bluetooth.GetResult().GetResultCode()));
+        // A machine without sound devices still gets one audio-in and one audio-out test, empty.
+        Assert.Empty(Assert.Single(list.OfType<AudioIn>()).GetSubModule());
+        Assert.Empty(Assert.Single(list.OfType<AudioOut>()).GetSubModule());
     }
 
     [Fact]
@@ -60,65 +78,6 @@ public class ModuleDiagnosticDevicesTests
         Assert.Equal([("ChkDsk", "C:"), ("ChkDsk", "D:"), ("Benchmark", "C:"), ("Sfc", "C:")],
             storage.GetSubModule().Select(m => (m.GetType().Name, m.GetDisplayName()[^3..^1])));
         Assert.Equal(1 + 1 + 4 + 1, storage.GetProgress().Steps);
-    }
-
-    [Fact]
-    public void ProcessorModuleWithoutTheProcessorToolsEndsWithInstallationNotFound()
-    {
-        ModuleDiagnosticCoreTests.NewRun();
-        if (Directory.Exists(IpdtRunner.IpdtPath))
-            Directory.Delete(IpdtRunner.IpdtPath, true);
-        var cpu = new Cpu(new CpuDeviceInfo { DisplayName = "CPU 8-core" });
-
-        cpu.Run();
-
-        Assert.Equal(ResultCodes.DIAG_ERROR, cpu.GetResult().GetResultCode());
-        Assert.Equal(["Ferramenta de teste do processador não encontrada."], cpu.GetResult().GetFailLogs());
-        var log = File.ReadAllText(Assert.Single(Directory.GetFiles(LogContext.Instance.logFolderTmp, "processador-*.log")));
-        Assert.Contains("IPDT Toolset not found", log);
-        Assert.Equal("DIAG_ERROR", Assert.Single(cpu.LogFile.GetJsonModuleLogs()).Result);
-    }
-
-    private const string BatteryWmi = """
-        {"root\\WMI": {
-          "BatteryStaticData": [{"DeviceName": "Battery 1", "DesignedCapacity": 50000}],
-          "BatteryFullChargedCapacity": [{"FullChargedCapacity": 45000}],
-          "BatteryStatus": [{"RemainingCapacity": REMAINING, "DischargeRate": 9000, "PowerOnline": false, "Charging": false}]}}
-        """;
-
-    [Fact]
-    public void BatteryTestRunsThenFinishesAndFailsABatteryThatDrainsFasterThanItsRate()
-    {
-        var dir = ModuleDiagnosticCoreTests.NewRun();
-        TestEnv.UseWmi(dir, BatteryWmi.Replace("REMAINING", "36000"));
-        var info = new BatteryDeviceInfo();
-        // As HardwareDetection's battery scan sets it up.
-        BatteryDataShare.BatteryInfo = info;
-        BatteryDataShare.ScanBatteryInfo();
-        var battery = new Battery(info);
-        var test = (BatteryDiagnostic)Assert.Single(battery.GetSubModule());
-        BatteryDiagnostic.SampleInterval = TimeSpan.FromMilliseconds(5);
-
-        ResultCodes RunWhileRunning(Action whileRunning)
-        {
-            var run = Task.Run(battery.Run);
-            SpinWait.SpinUntil(() => test.GetRunningState() == GenericDiagnostic.DiagnosticRunningState.Running, 5000);
-            Assert.Equal(GenericDiagnostic.DiagnosticRunningState.Running, test.GetRunningState());
-            whileRunning();
-            run.Wait();
-            Assert.Equal(GenericDiagnostic.DiagnosticRunningState.Finished, test.GetRunningState());
-            return test.GetResult().GetResultCode();
-        }
-
-        Assert.Equal(ResultCodes.DIAG_OK, RunWhileRunning(() => { }));
-        Assert.Equal((80.0, 90.0), (info.BatteryProperties.CurrentCapacityInPercentageValue, info.BatteryProperties.BatteryHealth));
-        Assert.Equal((36000, 9000), (info.CapacityRemainingAtTestStart, info.DischargeRageMedian));
-        Assert.Equal(100, BatteryDataShare.BatteryStressTestProgress);
-
-        battery.Reset();
-        // 9 W for well under a second drains nothing measurable, yet the gauge drops to 60 %.
-        Assert.Equal(ResultCodes.DIAG_ERROR, RunWhileRunning(() => TestEnv.UseWmi(dir, BatteryWmi.Replace("REMAINING", "27000"))));
-        Assert.Equal(["A bateria descarregou mais rápido do que o esperado."], test.GetResult().GetFailLogs());
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Globalization;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
@@ -19,24 +18,11 @@ public class ModuleDiagnosticPageTests
     /// kernel32's SetThreadExecutionState, which the worker calls through PowerManagement: a shared
     /// library built here with the machine's C compiler; it records the flags it is given.
     /// </summary>
-    private static readonly Lazy<IntPtr> Kernel32 = new(() =>
-    {
-        var dir = TestEnv.NewTempDir();
-        File.WriteAllText(Path.Combine(dir, "kernel32.c"), """
-            unsigned int last_state, all_states;
-            unsigned int SetThreadExecutionState(unsigned int flags)
-            { unsigned int previous = last_state; last_state = flags; all_states |= flags; return previous; }
-            """);
-        using (var cc = Process.Start("cc", ["-shared", "-fPIC", "-o", Path.Combine(dir, "kernel32.so"), Path.Combine(dir, "kernel32.c")]))
-        {
-            cc.WaitForExit();
-            Assert.Equal(0, cc.ExitCode);
-        }
-        var library = NativeLibrary.Load(Path.Combine(dir, "kernel32.so"));
-        NativeLibrary.SetDllImportResolver(typeof(PowerManagement).Assembly,
-            (name, _, _) => name == "kernel32.dll" ? library : IntPtr.Zero);
-        return library;
-    });
+    private static readonly Lazy<IntPtr> Kernel32 = new(() => TestEnv.UseNativeLibrary("kernel32", """
+        unsigned int last_state, all_states;
+        unsigned int SetThreadExecutionState(unsigned int flags)
+        { unsigned int previous = last_state; last_state = flags; all_states |= flags; return previous; }
+        """, typeof(PowerManagement).Assembly));
 
     private static uint ReadState(string name) => (uint)Marshal.ReadInt32(NativeLibrary.GetExport(Kernel32.Value, name));
 

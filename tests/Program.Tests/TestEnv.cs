@@ -1,5 +1,8 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -64,5 +67,23 @@ public static class TestEnv
             return requestLine;
         });
         return (port, request);
+    }
+
+    /// <summary>
+    /// Builds the C source into a shared library with the machine's C compiler and has the
+    /// assembly's calls into the Windows DLL of that name (e.g. "kernel32") land in it.
+    /// </summary>
+    public static IntPtr UseNativeLibrary(string name, string source, Assembly caller)
+    {
+        var dir = NewTempDir();
+        File.WriteAllText(Path.Combine(dir, name + ".c"), source);
+        using (var cc = Process.Start("cc", ["-shared", "-fPIC", "-o", Path.Combine(dir, name + ".so"), Path.Combine(dir, name + ".c")]))
+        {
+            cc.WaitForExit();
+            Assert.Equal(0, cc.ExitCode);
+        }
+        var library = NativeLibrary.Load(Path.Combine(dir, name + ".so"));
+        NativeLibrary.SetDllImportResolver(caller, (dll, _, _) => dll == name + ".dll" ? library : IntPtr.Zero);
+        return library;
     }
 }
