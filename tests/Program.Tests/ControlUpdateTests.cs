@@ -18,7 +18,8 @@ public class ControlUpdateTests
 {
     private const string Bucket = "control-center-updates";
     private const string Installer = "installer of 2.6.0";
-    private const string Download = @"C:\Windows\Temp\ControlCenterSollelor.exe";
+    private const string SharedTemp = @"C:\Windows\Temp\ControlCenterSollelor.exe";
+    private static readonly string Download = Path.Combine("appdata", "ControlCenterSollelor", "Update", "ControlCenterSollelor.exe");
 
     /// <summary>Moto with the bucket holding the version file and the installer object.</summary>
     private static Moto StartBucket(string latestVersion)
@@ -86,7 +87,9 @@ public class ControlUpdateTests
 
         (output, log, folder) = RunUpdater("Sim");
         Assert.Contains("[toast] Atualização Control Center Sollelor", output);
+        // Downloaded into the user's own folder, not the shared temp folder where others could replace it.
         Assert.Equal(Installer, File.ReadAllText(Path.Combine(folder, Download)));
+        Assert.False(File.Exists(Path.Combine(folder, SharedTemp)));
         Assert.Contains("Kill ControlCenterSollelor.exe....", log);
         // The downloaded Windows installer cannot start here; the failure is logged.
         Assert.Contains("AutoUpdateService.InstallNewVersion()", log);

@@ -13,7 +13,7 @@ namespace ControlUpdate.Service
     internal abstract class AutoUpdateService
     {
         private const string TextNameInBucket = $"control-new-version.json";
-        private const string PathDownloadSave = $"C:\\Windows\\Temp\\";
+        private static readonly string PathDownloadSave = Project.GetPathDirectoryAppDataLocal("Update") + Path.DirectorySeparatorChar;
 
         public static AmazonS3Client Connect()
         {
@@ -37,9 +37,9 @@ namespace ControlUpdate.Service
                 Key = TextNameInBucket
             };
 
-            var response = await client.GetObjectAsync(request);
+            using var response = await client.GetObjectAsync(request);
 
-            StreamReader reader = new StreamReader(response.ResponseStream);
+            using StreamReader reader = new StreamReader(response.ResponseStream);
             var fileContent = await reader.ReadToEndAsync();
             fileContent = fileContent.Replace("\r\n", "");
             return JsonSerializer.Deserialize<NewVersionFile>(fileContent);
