@@ -95,6 +95,22 @@ public class DiagnosticUploaderTests
     }
 
     [Fact]
+    public void Uploader_ElevenFolders_GoInBatchesOfTenAndAreAllDeleted()
+    {
+        using var moto = new Moto();
+        moto.CreateSettingsQueue();
+        var home = NewHome(out var logs);
+        for (var i = 0; i < 11; i++)
+            Directory.CreateDirectory(Path.Combine(logs, $"10-00-00-{i:000}_01-12-2026_0"));
+
+        var (exitCode, log) = RunUploader(home, moto.Endpoint);
+
+        Assert.Equal(0, exitCode);
+        Assert.Equal(11, log.Split("successfully queued").Length - 1);
+        Assert.Empty(Directory.GetDirectories(logs));
+    }
+
+    [Fact]
     public void Uploader_QueueUnreachable_KeepsFoldersForTheNextRunAndExitsZero()
     {
         var home = NewHome(out var logs);

@@ -91,10 +91,10 @@ namespace DiagnosticUploader.Service
                     // earlier run.
                     File.Copy(ModuleAgentClientDataPath, Path.Combine(directory.FullName, ModuleAgentJsonName), true);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    var log = $"AddUserInformationInFolder => Folder name outside the expected standard. " +
-                              $"This folder: {directory.FullName} will be ignored.";
+                    var log = $"AddUserInformationInFolder => {ModuleAgentJsonName} not copied: {e.Message} " +
+                              $"This folder: {directory.FullName} is sent without it.";
 
                     UploaderLogger.GetInstance().WriteLog(log, false);
                 }

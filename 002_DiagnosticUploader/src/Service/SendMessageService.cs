@@ -10,10 +10,14 @@ namespace DiagnosticUploader.Service;
 
 internal static class SendMessageService
 {
+    private const int MaxBatchEntries = 10;
+    private const int MaxBatchBytes = 256 * 1024;
+
     /// <summary>
     /// Builds one batch entry per zip. The zip bytes go in a binary attribute, and Id and body are
     /// set to the GUID file name. SQS caps a batch at ten entries and also limits the total request
-    /// size.
+    /// size, so the entries are sent in as many batches as those limits need; the response holds
+    /// the Successful and Failed entries of them all.
     /// </summary>
     public static async Task<SendMessageBatchResponse> Send(List<DirectoryModel> zipFiles)
     {
@@ -50,13 +54,39 @@ internal static class SendMessageService
                 messages.Add(message);
             }
 
-            return await SendMessage(AppSettings.QueueUrl, messages);
+            var response = new SendMessageBatchResponse();
+            var batch = new List<SendMessageBatchRequestEntry>();
+            foreach (var message in messages)
+            {
+                if (batch.Count == MaxBatchEntries || batch.Count > 0 && batch.Sum(Size) + Size(message) > MaxBatchBytes)
+                {
+                    AddEntries(response, await SendMessage(AppSettings.QueueUrl, batch));
+                    batch = new List<SendMessageBatchRequestEntry>();
+                }
+
+                batch.Add(message);
+            }
+
+            AddEntries(response, await SendMessage(AppSettings.QueueUrl, batch));
+            return response;
         }
         catch (Exception e)
         {
             UploaderLogger.GetInstance().WriteLog(e.ToLogString(Environment.StackTrace), false);
             throw;
         }
+    }
+
+    /// <summary>The bytes SQS counts for an entry: its body and each attribute's name, type and value.</summary>
+    private static long Size(SendMessageBatchRequestEntry entry)
+    {
+        return entry.MessageBody.Length + entry.MessageAttributes.Sum(a => a.Key.Length + a.Value.DataType.Length + a.Value.BinaryValue.Length);
+    }
+
+    private static void AddEntries(SendMessageBatchResponse response, SendMessageBatchResponse batchResponse)
+    {
+        response.Successful.AddRange(batchResponse.Successful);
+        response.Failed.AddRange(batchResponse.Failed);
     }
 
     /// <summary>
@@ -88,7 +118,8 @@ internal static class SendMessageService
     {
         try
         {
-            var response = await GetClient().SendMessageBatchAsync(qUrl, messages);
+            using var client = GetClient();
+            var response = await client.SendMessageBatchAsync(qUrl, messages);
 
             // A 503 is turned into an exception, while a gateway timeout is only logged and
             // returned, leaving the caller to compare counts. Other statuses are returned without
