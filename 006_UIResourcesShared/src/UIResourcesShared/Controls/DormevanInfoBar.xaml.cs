@@ -21,13 +21,21 @@ namespace UIResourcesShared.Controls
         public string Message
         {
             get => (string)GetValue(MessageProperty);
-            set => MessageTextBlock.Text = value;
+            set
+            {
+                SetValue(MessageProperty, value);
+                MessageTextBlock.Text = value;
+            }
         }
 
         public string Title
         {
             get => (string)GetValue(TitleProperty);
-            set => TitleTextBlock.Text = value;
+            set
+            {
+                SetValue(TitleProperty, value);
+                TitleTextBlock.Text = value;
+            }
         }
 
         /// <summary>
@@ -67,7 +75,8 @@ namespace UIResourcesShared.Controls
             InitializeComponent();
             DataContext = this;
             // The ten seconds count from construction, not from when the bar is first shown. The
-            // timer is never stopped and keeps firing every ten seconds.
+            // timer keeps firing every ten seconds while the bar is in a window; it is stopped
+            // while the bar is out of one, so that it does not keep the bar alive.
             var timer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(10)// hide after 10 seconds of being displayed
@@ -75,6 +84,8 @@ namespace UIResourcesShared.Controls
             timer.Tick += Timer_Tick;
 
             timer.Start();
+            Unloaded += (_, _) => timer.Stop();
+            Loaded += (_, _) => timer.Start();
         }
 
         /// <summary>

@@ -18,26 +18,34 @@ namespace UIResourcesShared.Controls
     {
         #region External
 
-        /// <summary>
-        /// The setter writes straight to MessageTextBlock and does not call SetValue on
-        /// MessageProperty.
-        /// </summary>
         public string Message
         {
             get => (string)GetValue(MessageProperty);
-            set => MessageTextBlock.Text = value;
+            set
+            {
+                SetValue(MessageProperty, value);
+                MessageTextBlock.Text = value;
+            }
         }
 
         public string Hyperlink
         {
             get => (string)GetValue(HyperlinkProperty);
-            set => HyperlinkTextBlock.Text = value;
+            set
+            {
+                SetValue(HyperlinkProperty, value);
+                HyperlinkTextBlock.Text = value;
+            }
         }
 
         public string Title
         {
             get => (string)GetValue(TitleProperty);
-            set => TitleTextBlock.Text = value;
+            set
+            {
+                SetValue(TitleProperty, value);
+                TitleTextBlock.Text = value;
+            }
         }
         #endregion External
 
@@ -58,13 +66,16 @@ namespace UIResourcesShared.Controls
             SetImageIcon();
 
             // The ten seconds count from construction, not from when the bar is first shown. The
-            // timer is never stopped, so it keeps firing every ten seconds.
+            // timer keeps firing every ten seconds while the bar is in a window; it is stopped
+            // while the bar is out of one, so that it does not keep the bar alive.
             var timer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(10)// hide after 10 seconds of being displayed
             };
             timer.Tick += Timer_Tick;
             timer.Start();
+            Unloaded += (_, _) => timer.Stop();
+            Loaded += (_, _) => timer.Start();
         }
 
         /// <summary>
