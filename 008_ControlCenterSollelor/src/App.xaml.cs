@@ -74,17 +74,12 @@ internal partial class App : PrismApplication
         var exception = e.ExceptionObject as Exception;
         MessageBox.Show($"An unhandled exception on non-UI threads occurred: {exception?.Message}", caption: "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         if (exception?.StackTrace != null) ControlLogger.GetInstance().WriteLog(exception.StackTrace);
-        // Exceptions from other threads cannot be marked handled, so this starts the executable
-        // again after 3000 ms. Invoke returns once the lambda reaches its await, so the delay does
-        // not hold up this handler.
-        Dispatcher.Invoke(async () =>
-        {   ControlLogger.GetInstance()
-                .WriteLog(message: "Dispatcher.Invoke");
-            ControlLogger.GetInstance()
-                .WriteLog(InfrastructureShared.Constants.Project.ApplicationBaseDirectoryExe);
-            await Task.Delay(millisecondsDelay: 3000);
-            Process.Start(InfrastructureShared.Constants.Project.ApplicationBaseDirectoryExe);
-        });
+        // Exceptions from other threads cannot be marked handled, and the runtime ends the process
+        // as soon as this handler returns, so the executable is started again by a command that
+        // waits for this process to end.
+        ControlLogger.GetInstance()
+            .WriteLog(InfrastructureShared.Constants.Project.ApplicationBaseDirectoryExe);
+        Helpers.StartProcess.RestartDormevanApp();
     }
 
     protected override Window CreateShell()

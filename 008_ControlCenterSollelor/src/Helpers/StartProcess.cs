@@ -19,7 +19,7 @@ namespace ControlCenterSollelor.Helpers
             // Comando para aguardar 1 segundo antes de reiniciar a aplicação
             Process.Start(new ProcessStartInfo()
             {
-                Arguments = "/c choice /c y /n /d y /t 1 & start \"\" \"" + Process.GetCurrentProcess().ProcessName + "\"",
+                Arguments = "/c choice /c y /n /d y /t 1 & start \"\" \"" + InfrastructureShared.Constants.Project.ApplicationBaseDirectoryExe + "\"",
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true,
                 FileName = "cmd.exe"
