@@ -25,15 +25,20 @@ public class PluginManager : IDisposable
     [Import(typeof(IPluginClientHttp))]
     public IPluginClientHttp? PluginClientHttp;
 
+    private AggregateCatalog? _aggregateCatalog;
+    private CompositionContainer? _container;
+
     public void SetupComposition()
     {
         try
         {
-            var aggregateCatalog = new AggregateCatalog();
+            // A second setup releases the catalog and container of the first.
+            Dispose();
+            var aggregateCatalog = _aggregateCatalog = new AggregateCatalog();
             // Only the assembly that contains PluginInfoLogger is scanned, so exports from any
             // other assembly are never picked up.
             aggregateCatalog.Catalogs.Add(new AssemblyCatalog(typeof(PluginInfoLogger).Assembly));
-            var container = new CompositionContainer(aggregateCatalog);
+            var container = _container = new CompositionContainer(aggregateCatalog);
             container.ComposeParts(this);
         }
         catch (CompositionException compositionException)
@@ -50,8 +55,13 @@ public class PluginManager : IDisposable
         }
     }
 
+    /// <summary>
+    /// Releases the container and its catalog; the plugins already handed out stay usable.
+    /// </summary>
     public void Dispose()
     {
+        _container?.Dispose();
+        _aggregateCatalog?.Dispose();
         GC.SuppressFinalize(this);
     }
 }

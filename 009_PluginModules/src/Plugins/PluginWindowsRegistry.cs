@@ -44,7 +44,7 @@ public class PluginWindowsRegistry : IPluginWindowsRegistry
         // The subkey is created on first write, then reopened writable.
         if (pluginRegistry == null)
         {
-            Registry.CurrentUser.CreateSubKey(SubKey, true);
+            Registry.CurrentUser.CreateSubKey(SubKey, true).Close();
             pluginRegistry = Registry.CurrentUser.OpenSubKey(SubKey, true);
         }
 
