@@ -254,8 +254,8 @@ namespace ModuleEnergyManagement.Views
                 Arguments = command,
                 UseShellExecute = true,
             };
-            // Fire and forget: the process is neither awaited nor checked.
-            var proc = Process.Start(psi);
+            // Fire and forget: the process is neither awaited nor checked; only its handle is released.
+            using var proc = Process.Start(psi);
         }
 
         static bool IsAppInstalled(string packageFamilyName)
