@@ -718,15 +718,16 @@ namespace ModuleDiagnostic
                 foreach (ManagementObject wmi in searcher.Get().OfType<ManagementObject>())
                 {
                     // The first controller whose PNPDeviceID starts with "PCI" wins.
-                    // Convert.ToUInt64 turns a missing AdapterRAM into 0.
+                    // Convert.ToUInt64 and Convert.ToUInt32 turn a missing AdapterRAM, resolution
+                    // or refresh rate into 0.
                     if (wmi?.Properties["PNPDeviceID"]?.Value?.ToString()?.Trim().StartsWith("PCI") == true)
                     {
                         videoControllerDeviceInfo.Name = wmi.Properties["Name"]?.Value?.ToString()?.Trim() ?? string.Empty;
                         videoControllerDeviceInfo.Description = wmi.Properties["Description"]?.Value?.ToString()?.Trim() ?? string.Empty;
                         videoControllerDeviceInfo.AdapterRAM = Convert.ToUInt64(wmi.Properties["AdapterRAM"]?.Value?.ToString()?.Trim());
-                        videoControllerDeviceInfo.CurrentHorizontalResolution = (uint)wmi.Properties["CurrentHorizontalResolution"].Value;
-                        videoControllerDeviceInfo.CurrentVerticalResolution = (uint)wmi.Properties["CurrentVerticalResolution"].Value;
-                        videoControllerDeviceInfo.CurrentRefreshRate = (uint)wmi.Properties["CurrentRefreshRate"].Value;
+                        videoControllerDeviceInfo.CurrentHorizontalResolution = Convert.ToUInt32(wmi.Properties["CurrentHorizontalResolution"].Value);
+                        videoControllerDeviceInfo.CurrentVerticalResolution = Convert.ToUInt32(wmi.Properties["CurrentVerticalResolution"].Value);
+                        videoControllerDeviceInfo.CurrentRefreshRate = Convert.ToUInt32(wmi.Properties["CurrentRefreshRate"].Value);
                         videoControllerDeviceInfo.PNPDeviceID = wmi.Properties["PNPDeviceID"]?.Value?.ToString()?.Trim() ?? string.Empty;
                         break;
                     }

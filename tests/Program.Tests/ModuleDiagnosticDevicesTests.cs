@@ -66,6 +66,20 @@ public class ModuleDiagnosticDevicesTests
     }
 
     [Fact]
+    public void AVideoControllerWithoutResolutionStillGetsItsTest()
+    {
+        var dir = ModuleDiagnosticCoreTests.NewRun();
+        // As on a headless machine: WMI gives the controller no resolution or refresh rate.
+        TestEnv.UseWmi(dir, """
+            {"root\\CIMV2": {"Win32_VideoController": [{"Name": "GPU", "Description": "GPU 1", "AdapterRAM": 1073741824,
+              "PNPDeviceID": "PCI\\VEN_1", "CurrentHorizontalResolution": null, "CurrentVerticalResolution": null, "CurrentRefreshRate": null}]}}
+            """);
+        _ = Ole32.Value;
+
+        Assert.Equal("GPU 1", Assert.Single(new DiagnosticWorker().DetectDevices().OfType<Video>()).GetDisplayName());
+    }
+
+    [Fact]
     public void StorageChecksEveryVolumeBenchmarksRoomyOnesAndSystemFilesOnlyOnTheSystemVolume()
     {
         ModuleDiagnosticCoreTests.NewRun();
