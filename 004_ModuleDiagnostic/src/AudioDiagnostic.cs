@@ -51,7 +51,8 @@ namespace ModuleDiagnostic
 
         /// <summary>
         /// Restores the snapshot, because runs that return early on cancellation skip their own
-        /// restore.
+        /// restore. Only a run past its device check took the snapshot, and only a device still
+        /// present can be restored.
         /// </summary>
         public override void Stop()
         {
@@ -59,7 +60,8 @@ namespace ModuleDiagnostic
 
             AudioDataShare.AudioTestInterrupted = true;
 
-            RestoreVolumeSettings();
+            if (IsRunning && Audio.GetDeviceFromName(DeviceProps.DeviceName) != null)
+                RestoreVolumeSettings();
 
             IsRunning = false;
         }

@@ -127,6 +127,19 @@ public class ModuleDiagnosticDevicesTests
     }
 
     [Fact]
+    public void StoppingAnAudioTestThatFoundNoDeviceLeavesItsVolumeAlone()
+    {
+        ModuleDiagnosticCoreTests.NewRun();
+        _ = Ole32.Value;
+        var test = new AudioInExec(new AudioDeviceInfo.DeviceProperties { DeviceName = "Mic A" }, null!);
+
+        test.Run();
+        test.Stop();
+
+        Assert.Equal(ResultCodes.DIAG_WARNING, test.GetResult().GetResultCode());
+    }
+
+    [Fact]
     public void NvmeHealthIsReadForTheDiskNumber()
     {
         var dir = ModuleDiagnosticCoreTests.NewRun();
