@@ -57,6 +57,8 @@ namespace ModuleDiagnostic
             // Both checks return before the tool starts, without finishing the result.
             if (MissingAdmRights()) return;
             if (IsCancelationRequested()) return;
+            // Ends the cancel-watcher loop when the run leaves the try block, however it leaves.
+            var testEndedToken = new CancellationTokenSource();
             try
             {
                 DiagnosticResult.ResultCodes resultCode = DiagnosticResult.ResultCodes.DIAG_OK;
@@ -64,9 +66,6 @@ namespace ModuleDiagnostic
                 using CancellationTokenSource timeoutCancel = new(TimeSpan.FromMilliseconds(120000));
                 // Fires on either the timeout or a user cancel, whichever comes first.
                 using var linked = CancellationTokenSource.CreateLinkedTokenSource(timeoutCancel.Token, globalCancel.Token);
-                // Ends both the cancel-watcher loop and the XML polling once querying is done. It
-                // is cancelled after the file is deleted.
-                var testEndedToken = new CancellationTokenSource();
                 // Monitor global cancel token
                 Task.Run(() =>
                 {
@@ -77,6 +76,8 @@ namespace ModuleDiagnostic
                         Thread.Sleep(100);
                     }
                 });
+                // A report left by an earlier run that ended before deleting it is not this run's.
+                File.Delete(dxDiagXmlDocName);
                 (string output, string error, int exitCode) = ExecuteProcessAsync(Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\" + "dxdiag", "/x " + dxDiagXmlDocName, linked.Token).Result;
                 if (IsCancelationRequested()) return;
                 // The single progress step is counted as soon as dxdiag returns, whatever its exit
@@ -95,9 +96,10 @@ namespace ModuleDiagnostic
 
                 // Open and query the XML file
                 Result.AddMessage("Querying output XML file...");
-                // Each call polls until the file exists and then loads it again.
-                List<string>? dxDiagSystemInformation = GetXmlChildNode(dxDiagXmlDocName, dxDiagXmlSysInfoNode, testEndedToken);
-                List<string>? dxDiagDiagNotes = GetXmlChildNode(dxDiagXmlDocName, dxDiagXmlDiagNotesNode, testEndedToken);
+                // Each call polls until the file exists and then loads it again; the timeout or a
+                // user cancel ends the polling when dxdiag wrote no file.
+                List<string>? dxDiagSystemInformation = GetXmlChildNode(dxDiagXmlDocName, dxDiagXmlSysInfoNode, linked);
+                List<string>? dxDiagDiagNotes = GetXmlChildNode(dxDiagXmlDocName, dxDiagXmlDiagNotesNode, linked);
                 if (dxDiagSystemInformation != null && dxDiagDiagNotes != null)
                 {
                     Result.AddMessage(dxDiagXmlSysInfoNode + ":");
@@ -135,7 +137,6 @@ namespace ModuleDiagnostic
                     Result.AddMessage("Deleting " + dxDiagXmlDocName + " file...");
                     File.Delete(dxDiagXmlDocName);
                 }
-                testEndedToken.Cancel();
                 Result.SetResultCode(resultCode);
                 Result.Finish();
             }
@@ -148,6 +149,10 @@ namespace ModuleDiagnostic
                 Result.SetFailLogs("Erro identificado ao testar as informações gráficas.");
                 Result.SetResultCode(DiagnosticResult.ResultCodes.DIAG_ERROR);
                 Result.Finish();
+            }
+            finally
+            {
+                testEndedToken.Cancel();
             }
         }
 
