@@ -208,8 +208,10 @@ namespace ModuleDiagnostic
                         foreach (var patternData in patternArray)
                         {
                             if (IsCancelationRequested()) return;
-                            WritePattern(cl, commands, kernel, buffer, numberOfLoops, patternData);
-                            memoryOk = VerifyPattern(cl, commands, buffer, MemoryToBeTested, patternData);
+                            // A value that could not be written fails without reading the
+                            // buffer back.
+                            memoryOk = WritePattern(cl, commands, kernel, buffer, numberOfLoops, patternData)
+                                && VerifyPattern(cl, commands, buffer, MemoryToBeTested, patternData);
                             if (!memoryOk)
                             {
                                 break;
@@ -220,11 +222,14 @@ namespace ModuleDiagnostic
                             break;
                         }
                     }
-                    // Released here, and the flag is cleared so a later Stop does not release them
-                    // again.
+                    // Released here, and the flag is cleared so a later Stop does not release the
+                    // buffer and queue again. The kernel, program and context go too.
                     cl.ReleaseMemObject(buffer);
                     cl.ReleaseCommandQueue(commands);
                     releaseBuffer = false;
+                    cl.ReleaseKernel(kernel);
+                    cl.ReleaseProgram(program);
+                    cl.ReleaseContext(context);
                 }
             }
             catch (Exception ex)
@@ -255,7 +260,7 @@ namespace ModuleDiagnostic
             releaseBuffer = false;
         }
 
-        private unsafe void WritePattern(CL cl, nint commands, nint kernel, nint buffer, long dataSize, uint pattern)
+        private unsafe bool WritePattern(CL cl, nint commands, nint kernel, nint buffer, long dataSize, uint pattern)
         {
             // Argument 0 is the buffer handle, nint.Size bytes. Argument 1 is the 32-bit pattern.
             cl.SetKernelArg(kernel, 0, (nuint)nint.Size, &buffer);
@@ -272,6 +277,7 @@ namespace ModuleDiagnostic
             }
             else
                 cl.Finish(commands);
+            return err == 0;
         }
 
         private unsafe bool VerifyPattern(CL cl, nint commands, nint buffer, long dataSize, uint pattern)
