@@ -64,6 +64,8 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 
 		private int dismissTimer;
 
+		private int countdownRun;
+
 		private readonly int width;
 
 		private readonly int height;
@@ -396,7 +398,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 			}
 			if (primaryButton != null)
 			{
-				Grid.SetColumn(primaryButton, (neutralButton != null) ? 1 : 2);
+				Grid.SetColumn(primaryButton, 2);
 				grid.Children.Add(primaryButton);
 			}
 			border.Child = grid;
@@ -455,13 +457,18 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 		/// <summary>
 		/// Runs on the UI thread through the awaited context and counts whole seconds, so a Timeout
 		/// of 5 closes after about 5 seconds. Calling Show again during a countdown resets the
-		/// counter and starts a second loop.
+		/// counter and starts a new loop; the earlier one ends at its next tick.
 		/// </summary>
 		private async void StartTimeoutCountdown()
 		{
+			int run = ++countdownRun;
 			while (dismissTimer > 0)
 			{
 				await Task.Delay(1000);
+				if (run != countdownRun)
+				{
+					return;
+				}
 				dismissTimer--;
 			}
 			if (dismissTimer == 0)
