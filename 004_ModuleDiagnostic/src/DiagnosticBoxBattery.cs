@@ -727,16 +727,18 @@ namespace ModuleDiagnostic
 
                 finalResult.ToolTip = toolTip;
 
-                // Each call subscribes a further handler. Earlier handlers stay attached and keep
-                // closing the tooltips they captured.
-                finalResult.MouseLeave += (sender, e) => FinalResultMouseLeave(toolTip);
+                // One handler per icon, whatever the number of calls: it closes the tooltip the
+                // icon holds when the pointer leaves.
+                finalResult.MouseLeave -= FinalResultMouseLeave;
+                finalResult.MouseLeave += FinalResultMouseLeave;
 
                 ToolTipService.SetInitialShowDelay(finalResult, 10);
             }
 
-            private void FinalResultMouseLeave(ToolTip toolTip)
+            private void FinalResultMouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
             {
-                toolTip.IsOpen = false;
+                if (((Image)sender).ToolTip is ToolTip toolTip)
+                    toolTip.IsOpen = false;
             }
         }
 

@@ -153,6 +153,10 @@ namespace ModuleDiagnostic.Views
                 ProgressBarTracking.Value = 0;
             }
 
+            // A stopped run never reaches its last result, which hides this bar otherwise.
+            if (ProgressBarAnimation is not null)
+                ProgressBarAnimation.Visibility = Visibility.Hidden;
+
             // Audio In Diagonostic re-enable control checkboxes
             DiagnosticBoxAudioIn.EnableControlCheckBoxes();
 
@@ -765,15 +769,17 @@ namespace ModuleDiagnostic.Views
             // The icon source is set here too, so callers only pass which icon to use.
             doneIcon.Source = GetImageSource(sourceIcon);
             doneIcon.ToolTip = toolTip;
-            // The lambda captures this tooltip so leaving the icon closes it even if it was opened
-            // by hover.
-            doneIcon.MouseLeave += (sender, e) => DoneIconMouseLeave(toolTip);
+            // One handler per icon, whatever the number of runs: leaving the icon closes the
+            // tooltip it holds then, even if it was opened by hover.
+            doneIcon.MouseLeave -= DoneIconMouseLeave;
+            doneIcon.MouseLeave += DoneIconMouseLeave;
             ToolTipService.SetInitialShowDelay(doneIcon, 10); // tooltip should appear almost instantaneously when hovering over the image icon
         }
 
-        private static void DoneIconMouseLeave(ToolTip toolTip)
+        private static void DoneIconMouseLeave(object sender, MouseEventArgs e)
         {
-            toolTip.IsOpen = false;
+            if (((Image)sender).ToolTip is ToolTip toolTip)
+                toolTip.IsOpen = false;
         }
 
         // Get Image Uri - Returns image URI from image

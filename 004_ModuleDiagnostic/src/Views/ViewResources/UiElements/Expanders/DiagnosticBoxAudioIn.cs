@@ -811,16 +811,19 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
 
             finalResult.Source = SetImageSource(sourceIcon);
             finalResult.ToolTip = toolTip;
-            // Closes the tooltip as soon as the pointer leaves the icon.
-            finalResult.MouseLeave += (sender, e) => FinalResultMouseLeave(toolTip);
+            // Closes the tooltip as soon as the pointer leaves the icon; one handler per icon,
+            // whatever the number of runs.
+            finalResult.MouseLeave -= FinalResultMouseLeave;
+            finalResult.MouseLeave += FinalResultMouseLeave;
 
             // The delay is in milliseconds, so the message appears almost at once on hover.
             ToolTipService.SetInitialShowDelay(finalResult, 10);
         }
 
-        private void FinalResultMouseLeave(ToolTip toolTip)
+        private void FinalResultMouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            toolTip.IsOpen = false;
+            if (((Image)sender).ToolTip is ToolTip toolTip)
+                toolTip.IsOpen = false;
         }
     }
     #endregion
