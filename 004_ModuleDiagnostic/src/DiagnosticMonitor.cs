@@ -57,7 +57,8 @@ namespace ModuleDiagnostic
 
         ~DiagnosticMonitor()
         {
-            WorkerThread?.Join(); /* Blocking call that waits forever */
+            // Bounded as in Main, so a worker that does not end cannot hold the finalizer thread.
+            WorkerThread?.Join(5000);
         }
 
         /// <summary>
@@ -240,12 +241,11 @@ namespace ModuleDiagnostic
         }
         /// <summary>
         /// Precondition: Main has already created Worker. A null runList makes the worker run its
-        /// whole DiagnosticList.
+        /// whole DiagnosticList. The job counts as started only once its thread runs, so the loop
+        /// in Main never takes the previous run's thread for it.
         /// </summary>
         public void StartWorkerThread(List<GenericDiagnostic>? runList = null)
         {
-            IsJobStarted = true;
-
             /* Reset cancelation token */
             CancelationTokenSource = new CancellationTokenSource();
             GenericDiagnostic.CancelationTokenSource = CancelationTokenSource;
@@ -255,6 +255,7 @@ namespace ModuleDiagnostic
             // exit.
             WorkerThread.IsBackground = true;
             WorkerThread.Start(runList != null ? runList : null);
+            IsJobStarted = true;
         }
 
         public void Cancel()
@@ -458,7 +459,9 @@ namespace ModuleDiagnostic
             {
                 return false;
             }
-            return Worker.IsFinished;
+            // The reused worker still reports finished from the previous run until the new
+            // thread starts its Main, so a job whose thread is alive is not finished.
+            return Worker.IsFinished && WorkerThread?.IsAlive != true;
         }
 
         /// <summary>
