@@ -200,9 +200,15 @@ namespace ModuleDiagnostic
                 }
             };
 
+            // The capture thread may still deliver a buffer after StopRecording; the stream is read
+            // only once it has stopped.
+            using var recordingStopped = new ManualResetEventSlim();
+            waveInEvent.RecordingStopped += (s, e) => recordingStopped.Set();
+
             waveInEvent.StartRecording();
             Thread.Sleep(duration);
             waveInEvent.StopRecording();
+            recordingStopped.Wait();
 
             // The bytes are copied out before the stream is disposed at the end of the method.
             var audioData = memoryStream.ToArray();
