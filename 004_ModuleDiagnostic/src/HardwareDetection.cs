@@ -538,10 +538,10 @@ namespace ModuleDiagnostic
 
                     // The WMI Availability number is cast straight to the enum, so the enum values
                     // must match the WMI codes.
-                    FanDeviceInfo.FanAvailabilityCode availabilityValue = (FanDeviceInfo.FanAvailabilityCode)(availability != null ? int.Parse(availability) : 2);
+                    FanDeviceInfo.FanAvailabilityCode availabilityValue = (FanDeviceInfo.FanAvailabilityCode)(!string.IsNullOrEmpty(availability) ? int.Parse(availability) : 2);
 
 
-                    deviceInfos.Add(AddFanDevice(fanID, activeCooling != null ? bool.Parse(activeCooling) : false, availabilityValue, name, status));
+                    deviceInfos.Add(AddFanDevice(fanID, !string.IsNullOrEmpty(activeCooling) ? bool.Parse(activeCooling) : false, availabilityValue, name, status));
                     ++fanID;
                 }
 
