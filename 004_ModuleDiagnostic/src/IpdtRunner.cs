@@ -134,7 +134,7 @@ namespace ModuleDiagnostic
                 // failure here only adds a message; the tests still run.
                 ipdtVersion = GetXmlAttribute(IpdtPath + "ipdt_gui_config.xml", "IPDTPatchVersion");
 
-                if (ipdtVersion == null)
+                if (string.IsNullOrEmpty(ipdtVersion))
                 {
                     Result.AddMessage("Could not get IPDT version. Please make sure that the ipdt_gui_config.xml is in the IPDT folder.");
                 }
@@ -317,7 +317,7 @@ namespace ModuleDiagnostic
         private List<IpdtCommand> InitIPDTCommands(CpuDeviceInfo cpuInfo)
         {
             List<IpdtCommand> cmds = [];
-            if (cpuInfo == null) return cmds;
+            if (cpuInfo?.SupportedFeatures == null) return cmds;
 
             // Intel test
             cmds.Add(new IpdtCommand(IpdtPath + "cache.exe", "", -1));

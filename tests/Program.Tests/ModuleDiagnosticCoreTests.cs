@@ -97,6 +97,18 @@ public class ModuleDiagnosticCoreTests
         }
     }
 
+    [Fact]
+    public void ProcessorTestWithoutFeaturesCanBeResetAndRunAgain()
+    {
+        NewRun();
+        var runner = new IpdtRunner(new CpuDeviceInfo(), null!) { LogFile = new DiagnosticLog("cpu") };
+
+        runner.Reset();
+        runner.Run();
+
+        Assert.Equal(ResultCodes.DIAG_ERROR, runner.GetResult().GetResultCode());
+    }
+
     private sealed class ParentDiagnostic : GenericDiagnostic
     {
         public override void Run()
