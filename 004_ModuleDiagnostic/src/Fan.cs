@@ -35,8 +35,8 @@ namespace ModuleDiagnostic
             // Calculando o progresso
             int totalSteps = 0;
 
-            // Runs after AddFanDiagnostic so Steps covers all three tests; tests later disabled
-            // through Options still count toward this total.
+            // Runs after AddFanDiagnostic so Steps covers all three tests; GetProgress counts again
+            // only the tests enabled through Options.
             foreach (var module in fanModules)
             {
                 totalSteps += module.GetProgress().Steps;
@@ -73,12 +73,15 @@ namespace ModuleDiagnostic
         public override DiagnosticProgress GetProgress()
         {
             int currentStep = 0;
+            int totalSteps = 0;
             foreach (GenericDiagnostic module in fanModules.Where(module => Options.CheckOption(Options.Submodules, module)))
             {
                 currentStep += module.GetProgress().CurrentStep;
+                totalSteps += module.GetProgress().Steps;
             }
 
             Progress.CurrentStep = currentStep;
+            Progress.Steps = totalSteps;
             return Progress;
         }
 

@@ -36,8 +36,8 @@ namespace ModuleDiagnostic
             AddSfcDiagnostic();
             AddSmartDiagnostic();
 
-            // Steps counts every module added here, even ones the options later filter out, while
-            // CurrentStep only sums the selected ones.
+            // Steps counts every module added here; GetProgress counts again only the ones the
+            // options select.
             int totalProgressSteps = 0;
             foreach (GenericDiagnostic module in storageModules)
             {
@@ -125,14 +125,17 @@ namespace ModuleDiagnostic
         public override DiagnosticProgress GetProgress()
         {
             int totalCurrentSteps = 0;
+            int totalProgressSteps = 0;
             foreach (GenericDiagnostic module in from GenericDiagnostic module in this.storageModules
                                                  where Options.CheckOption(Options.Submodules, module)
                                                  select module)
             {
                 totalCurrentSteps += module.GetProgress().CurrentStep;
+                totalProgressSteps += module.GetProgress().Steps;
             }
 
             Progress.CurrentStep = totalCurrentSteps;
+            Progress.Steps = totalProgressSteps;
 
             return this.Progress;
         }

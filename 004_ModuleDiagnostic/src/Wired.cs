@@ -29,8 +29,8 @@ namespace ModuleDiagnostic
             AddModule(new PingDiagnostic(wiredInfo, this));
             AddModule(new TraceRouteDiagnostic(wiredInfo, this));
 
-            // Steps totals every submodule, while GetProgress sums only the submodules selected in
-            // Options.
+            // Steps totals every submodule; GetProgress totals again only the submodules selected
+            // in Options.
             int totalSteps = 0;
             foreach (GenericDiagnostic module in wiredModules)
             {
@@ -67,12 +67,15 @@ namespace ModuleDiagnostic
         {
             // Calculate the current sum of all submodules current progress
             int currentStep = 0;
+            int totalSteps = 0;
             foreach (GenericDiagnostic module in wiredModules.Where(module => Options.CheckOption(Options.Submodules, module)))
             {
                 currentStep += module.GetProgress().CurrentStep;
+                totalSteps += module.GetProgress().Steps;
             }
 
             Progress.CurrentStep = currentStep;
+            Progress.Steps = totalSteps;
 
             return Progress;
         }

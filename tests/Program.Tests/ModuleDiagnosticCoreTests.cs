@@ -109,6 +109,23 @@ public class ModuleDiagnosticCoreTests
         Assert.Equal(ResultCodes.DIAG_ERROR, runner.GetResult().GetResultCode());
     }
 
+    [Fact]
+    public void ModulesCountOnlyTheSubmodulesTheOptionsSelect()
+    {
+        NewRun();
+        var fan = new Fan(new FanDeviceInfo { FanName = "CPU", Status = "OK" });
+        fan.SetOptions(new CommandLineOptions { Submodules = ["FanStatusTest-CPU"] });
+        var storage = new Storage(new StorageDeviceInfo { Volumes = [new VolumeInfo { VolumeName = "C:", TotalFreeSpace = 2UL << 30 }] });
+        storage.SetOptions(new CommandLineOptions { Submodules = ["ChkDsk"] });
+        var wired = new Wired(new NetworkDeviceInfo { Name = "eth0" });
+        wired.SetOptions(new CommandLineOptions { Submodules = ["PingDiagnostic"] });
+
+        fan.Run();
+
+        Assert.Equal((1, 1), (fan.GetProgress().CurrentStep, fan.GetProgress().Steps));
+        Assert.Equal((1, 1), (storage.GetProgress().Steps, wired.GetProgress().Steps));
+    }
+
     private sealed class ParentDiagnostic : GenericDiagnostic
     {
         public override void Run()
