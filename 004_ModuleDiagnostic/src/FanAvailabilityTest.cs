@@ -36,9 +36,9 @@ namespace ModuleDiagnostic
             {
                 Progress.CurrentStep++;
                 // Idle, powered-off, not-installed and power-save states all count as OK. Only
-                // Unknown, Warning and PowerSaveUnknown warn; only NotInitialized also warns; only
-                // OffLine and Degraded fail. A code not listed in any case leaves the result code
-                // unchanged.
+                // Unknown, Warning, PowerSaveUnknown and InstallError warn; only NotInitialized also
+                // warns; only OffLine and Degraded fail. A code not listed in any case leaves the
+                // result code unchanged.
                 switch (fanDeviceInfo.Availability)
                 {
                     case FanDeviceInfo.FanAvailabilityCode.Running:
@@ -47,7 +47,6 @@ namespace ModuleDiagnostic
                     case FanDeviceInfo.FanAvailabilityCode.PowerOff:
                     case FanDeviceInfo.FanAvailabilityCode.OffDuty:
                     case FanDeviceInfo.FanAvailabilityCode.NotInstalled:
-                    case FanDeviceInfo.FanAvailabilityCode.InstallError:
                     case FanDeviceInfo.FanAvailabilityCode.PowerSaveLowPowerMode:
                     case FanDeviceInfo.FanAvailabilityCode.PowerSaveStandby:
                     case FanDeviceInfo.FanAvailabilityCode.PowerCycle:
@@ -57,6 +56,7 @@ namespace ModuleDiagnostic
                     case FanDeviceInfo.FanAvailabilityCode.Unknown:
                     case FanDeviceInfo.FanAvailabilityCode.Warning:
                     case FanDeviceInfo.FanAvailabilityCode.PowerSaveUnknown:
+                    case FanDeviceInfo.FanAvailabilityCode.InstallError:
                         Result.AddMessage("Warning during 'FanAvailabilityTest' execution: Fan Availability is " + fanDeviceInfo.Availability.ToString());
                         Result.SetWarningLogs("O sistema não detectou o ventilador.");
                         Result.SetResultCode(DiagnosticResult.ResultCodes.DIAG_WARNING);

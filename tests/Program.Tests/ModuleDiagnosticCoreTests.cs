@@ -126,6 +126,18 @@ public class ModuleDiagnosticCoreTests
         Assert.Equal((1, 1), (storage.GetProgress().Steps, wired.GetProgress().Steps));
     }
 
+    [Fact]
+    public void FanWithAnInstallErrorIsAWarning()
+    {
+        NewRun();
+        var fan = new FanDeviceInfo { Availability = FanDeviceInfo.FanAvailabilityCode.InstallError };
+        var test = new FanAvailabilityTest(fan, null!) { LogFile = new DiagnosticLog("fan") };
+
+        test.Run();
+
+        Assert.Equal(ResultCodes.DIAG_WARNING, test.GetResult().GetResultCode());
+    }
+
     private sealed class ParentDiagnostic : GenericDiagnostic
     {
         public override void Run()
