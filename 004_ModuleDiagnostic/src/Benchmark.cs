@@ -218,6 +218,19 @@ namespace ModuleDiagnostic
                 Result.SetFailLogs("Erro identificado ao testar o desempenho do armazenamento.");
                 Result.SetResultCode(DiagnosticResult.ResultCodes.DIAG_ERROR);
             }
+            finally
+            {
+                // A cancelled or failed run leaves no test file or folder behind either.
+                try
+                {
+                    if (directoryPath != null && Directory.Exists(directoryPath))
+                        Directory.Delete(directoryPath, true);
+                }
+                catch (Exception e)
+                {
+                    Result.AddMessage("Error deleting test file directory: " + e.Message);
+                }
+            }
 
             Result.Finish();
         }

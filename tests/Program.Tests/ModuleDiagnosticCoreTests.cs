@@ -138,6 +138,23 @@ public class ModuleDiagnosticCoreTests
         Assert.Equal(ResultCodes.DIAG_WARNING, test.GetResult().GetResultCode());
     }
 
+    [Fact]
+    public async Task BenchmarkCancelledAfterItsFileIsMadeLeavesNothingOnTheVolume()
+    {
+        var volume = NewRun();
+        var info = new VolumeInfo { VolumeName = volume, TotalFreeSpace = 2UL << 30 };
+        var benchmark = new Benchmark(new StorageDeviceInfo(), info, null!) { LogFile = new DiagnosticLog("storage") };
+        var folder = Path.Combine(volume, "DrariRa");
+
+        var run = Task.Run(benchmark.Run);
+        Assert.True(SpinWait.SpinUntil(() => Directory.Exists(folder), 60_000));
+        GenericDiagnostic.CancelationTokenSource.Cancel();
+        await run.WaitAsync(TimeSpan.FromMinutes(2));
+
+        Assert.Equal(ResultCodes.DIAG_WARNING, benchmark.GetResult().GetResultCode());
+        Assert.False(Directory.Exists(folder));
+    }
+
     private sealed class ParentDiagnostic : GenericDiagnostic
     {
         public override void Run()
