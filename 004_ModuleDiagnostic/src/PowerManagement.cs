@@ -28,33 +28,37 @@ namespace ModuleDiagnostic
         /// </summary>
         public struct SystemPowerCapabilities
         {
-            public bool PowerButtonPresent;
-            public bool SleepButtonPresent;
-            public bool LidPresent;
-            public bool SystemS1;
-            public bool SystemS2;
-            public bool SystemS3;
-            public bool SystemS4;
-            public bool SystemS5;
-            public bool HiberFilePresent;
-            public bool ThermalControl;
-            public bool ProcessorThrottle;
+            [MarshalAs(UnmanagedType.U1)] public bool PowerButtonPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool SleepButtonPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool LidPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool SystemS1;
+            [MarshalAs(UnmanagedType.U1)] public bool SystemS2;
+            [MarshalAs(UnmanagedType.U1)] public bool SystemS3;
+            [MarshalAs(UnmanagedType.U1)] public bool SystemS4;
+            [MarshalAs(UnmanagedType.U1)] public bool SystemS5;
+            [MarshalAs(UnmanagedType.U1)] public bool HiberFilePresent;
+            [MarshalAs(UnmanagedType.U1)] public bool FullWake;
+            [MarshalAs(UnmanagedType.U1)] public bool VideoDimPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool ApmPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool UpsPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool ThermalControl;
+            [MarshalAs(UnmanagedType.U1)] public bool ProcessorThrottle;
             public byte ProcessorMinThrottle;
             public byte ProcessorMaxThrottle;
-            public bool FastSystemS4;
-            public bool HiberBoot;
-            public bool WakeAlarmPresent;
-            public bool AoAc;
-            public bool DiskSpinDown;
+            [MarshalAs(UnmanagedType.U1)] public bool FastSystemS4;
+            [MarshalAs(UnmanagedType.U1)] public bool HiberBoot;
+            [MarshalAs(UnmanagedType.U1)] public bool WakeAlarmPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool AoAc;
+            [MarshalAs(UnmanagedType.U1)] public bool DiskSpinDown;
             public byte HiberFileType;
-            public bool AoAcConnectivitySupported;
+            [MarshalAs(UnmanagedType.U1)] public bool AoAcConnectivitySupported;
             /// <summary>
             /// SizeConst fixes the inline array length. Changing it moves every later field.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6, ArraySubType = UnmanagedType.U1)]
             public bool[] spare1;
-            public bool SystemBatteriesPresent;
-            public bool BatteriesAreShortTerm;
+            [MarshalAs(UnmanagedType.U1)] public bool SystemBatteriesPresent;
+            [MarshalAs(UnmanagedType.U1)] public bool BatteriesAreShortTerm;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
             public BatteryReportingScale[] BatteryScale;
             public SystemPowerStateAc AcOnLineWake;
@@ -66,8 +70,8 @@ namespace ModuleDiagnostic
 
         public struct BatteryReportingScale
         {
-            public ulong Granularity;
-            public ulong Capacity;
+            public uint Granularity;
+            public uint Capacity;
         }
 
         /// <summary>
@@ -80,9 +84,10 @@ namespace ModuleDiagnostic
         public static extern ExecutionState SetThreadExecutionState(ExecutionState esFlags);
 
         [DllImport("powrprof.dll")]
-        private static extern uint SetSuspendState(bool hibernate, bool forceCritical, bool disableWakeEvent);
+        private static extern byte SetSuspendState(bool hibernate, bool forceCritical, bool disableWakeEvent);
 
         [DllImport("powrprof.dll")]
+        [return: MarshalAs(UnmanagedType.U1)]
         private static extern bool GetPwrCapabilities(out SystemPowerCapabilities lpSystemPowerCapabilities);
 
         /// <summary>
@@ -133,12 +138,12 @@ namespace ModuleDiagnostic
         /// </summary>
         public static bool SystemHibernate(bool forceCritical = false, bool disableWakeEvent = false)
         {
-            return SetSuspendState(hibernate: true, forceCritical, disableWakeEvent) == 0;
+            return SetSuspendState(hibernate: true, forceCritical, disableWakeEvent) != 0;
         }
 
         public static bool SystemSuspend(bool forceCritical = false, bool disableWakeEvent = false)
         {
-            return SetSuspendState(hibernate: false, forceCritical, disableWakeEvent) == 0;
+            return SetSuspendState(hibernate: false, forceCritical, disableWakeEvent) != 0;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using ModuleDiagnostic;
 using static DiagnosticResult;
 
@@ -153,6 +154,33 @@ public class ModuleDiagnosticCoreTests
 
         Assert.Equal(ResultCodes.DIAG_WARNING, benchmark.GetResult().GetResultCode());
         Assert.False(Directory.Exists(folder));
+    }
+
+    [Fact]
+    public void PowerCapabilitiesAreReadFromTheNativeLayout()
+    {
+        // GetPwrCapabilities fills one-byte BOOLEANs, then three DWORD pairs of battery scale from
+        // byte 32 and the wake states from byte 56.
+        var native = Marshal.AllocHGlobal(256);
+        try
+        {
+            Marshal.Copy(new byte[256], 0, native, 256);
+            Marshal.WriteByte(native, 5, 1);
+            Marshal.WriteByte(native, 13, 1);
+            Marshal.WriteByte(native, 30, 1);
+            Marshal.WriteInt32(native, 36, 100);
+            Marshal.WriteInt32(native, 64, 4);
+
+            var c = Marshal.PtrToStructure<PowerManagement.SystemPowerCapabilities>(native);
+
+            Assert.Equal((true, false, true, true, PowerManagement.SystemPowerStateAc.PowerSystemSleeping3),
+                (c.SystemS3, c.SystemS4, c.ThermalControl, c.SystemBatteriesPresent, c.RtcWake));
+            Assert.Equal(100u, c.BatteryScale[0].Capacity);
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(native);
+        }
     }
 
     private sealed class ParentDiagnostic : GenericDiagnostic
