@@ -47,6 +47,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("checker8b10b_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }
@@ -158,6 +159,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("five7_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }
@@ -264,6 +266,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("fivea_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }
@@ -368,6 +371,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("fivea8_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }
@@ -474,6 +478,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("justa_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }
@@ -577,6 +582,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("justfive_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }
@@ -683,6 +689,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("justone_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedMemoryPtr);
                     return;
                 }
             }

@@ -51,6 +51,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("short8b10b_mem_alloc", "Memory allocation failed! Chunk #: " + i);
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(alloc_addr);
                     return;
                 }
             }

@@ -56,6 +56,7 @@ namespace ModuleDiagnostic
                     Result.AddMessage("zero2fd_mem_alloc", $"Memory allocation failed! Chunk #: {i}");
                     Result.SetFailLogs("Erro identificado na alocação de memória.");
                     FinishResults(DiagnosticResult.ResultCodes.DIAG_ERROR);
+                    MemoryHandler.FreeMemoryMarshal(allocatedPointers);
                     return;
                 }
             }
