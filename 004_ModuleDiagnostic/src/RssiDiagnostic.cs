@@ -122,6 +122,10 @@ namespace ModuleDiagnostic
                     
                     if (IsCancelationRequested())
                     {
+                        if (!perm)
+                        {
+                            SetLocationPermissionStatus(perm);
+                        }
                         return;
                     }
                     // -1 means no percentage was found; one failed read ends the loop and the run
