@@ -50,6 +50,8 @@ namespace ModuleDiagnostic
             // Return if the cancel is requested
             if (IsCancelationRequested()) return;
 
+            // This monitors GenericDiagnostic's global CancelationTokenSource and signals the process
+            var testEndedToken = new CancellationTokenSource();
             try
             {
                 // The linked token fires on the timeout or on globalCancel. globalCancel is local
@@ -58,10 +60,8 @@ namespace ModuleDiagnostic
                 using (var timeoutCts = new CancellationTokenSource(processTimeout))
                 using (var linked = CancellationTokenSource.CreateLinkedTokenSource(timeoutCts.Token, globalCancel.Token))
                 {
-                    // This monitors GenericDiagnostic's global CancelationTokenSource and signals the process
-                    var testEndedToken = new CancellationTokenSource();
                     // The flag is polled every 100 ms. The loop exits when the linked token fires
-                    // or when testEndedToken is cancelled after the results are read.
+                    // or when testEndedToken is cancelled after the results are read or on an error.
                     _ = Task.Run(() =>
                     {
                         while (!linked.IsCancellationRequested && !testEndedToken.IsCancellationRequested)
@@ -102,6 +102,9 @@ namespace ModuleDiagnostic
             }
             catch (Exception e)
             {
+                // A failed run stops the polling loop too; its token sources are disposed by now
+                // and can no longer end it.
+                testEndedToken.Cancel();
                 // Return if the cancel is requested, this is catching the expected exception when the operation is canceled
                 if (IsCancelationRequested())
                     return;

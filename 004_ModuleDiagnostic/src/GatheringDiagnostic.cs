@@ -62,6 +62,7 @@ namespace ModuleDiagnostic
                 {
                     Result.AddMessage("Network is not available.");
                     Result.SetWarningLogs("A rede não foi encontrada.");
+                    Progress.CurrentStep++;
                     Result.Finish(DiagnosticResult.ResultCodes.DIAG_WARNING);
                     return;
                 }
@@ -73,6 +74,7 @@ namespace ModuleDiagnostic
                 {
                     Result.AddMessage("Network interface not found.");
                     Result.SetFailLogs("A rede não foi encontrada.");
+                    Progress.CurrentStep++;
                     Result.Finish(DiagnosticResult.ResultCodes.DIAG_WARNING);
                     return;
                 }
@@ -168,7 +170,8 @@ namespace ModuleDiagnostic
 
             }
 
-            // Reached after both grading and the exception path; the early returns above skip it.
+            // Reached after both grading and the exception path; the early returns above advance
+            // progress themselves.
             Progress.CurrentStep++;
             Result.Finish();
         }

@@ -88,10 +88,9 @@ namespace ModuleDiagnostic
                         // Three or more failures give a warning, not an error.
                         if (failedPings <= MAX_FAILED_PINGS)
                         {
-                            // Failed pings add 0 but still count in the divisor, so they pull the
-                            // average down: three replies of 12 ms and two failures give 36 / 5 =
-                            // 7 ms (integer division), which passes.
-                            var averageTime = totalTime / PING_ITERATIONS;
+                            // Only the replies count: three replies of 12 ms and two failures
+                            // give 36 / 3 = 12 ms (integer division), which warns.
+                            var averageTime = totalTime / (PING_ITERATIONS - failedPings);
                             // Strictly greater, so exactly 10 ms passes.
                             if (averageTime > MAX_ROUNDTRIP_TIME)
                             {

@@ -128,7 +128,7 @@ namespace ModuleDiagnostic
 
         public override string GetIconPath()
         {
-            return GetIconPath("earbuds");
+            return GetIconPath("wifi");
         }
     }
 }
