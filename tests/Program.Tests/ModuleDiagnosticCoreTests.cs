@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using ModuleDiagnostic;
 using static DiagnosticResult;
 
@@ -94,6 +95,91 @@ public class ModuleDiagnosticCoreTests
         finally
         {
             Directory.Delete(IpdtRunner.IpdtPath, true);
+        }
+    }
+
+    [Fact]
+    public void ProcessorTestWithoutFeaturesCanBeResetAndRunAgain()
+    {
+        NewRun();
+        var runner = new IpdtRunner(new CpuDeviceInfo(), null!) { LogFile = new DiagnosticLog("cpu") };
+
+        runner.Reset();
+        runner.Run();
+
+        Assert.Equal(ResultCodes.DIAG_ERROR, runner.GetResult().GetResultCode());
+    }
+
+    [Fact]
+    public void ModulesCountOnlyTheSubmodulesTheOptionsSelect()
+    {
+        NewRun();
+        var fan = new Fan(new FanDeviceInfo { FanName = "CPU", Status = "OK" });
+        fan.SetOptions(new CommandLineOptions { Submodules = ["FanStatusTest-CPU"] });
+        var storage = new Storage(new StorageDeviceInfo { Volumes = [new VolumeInfo { VolumeName = "C:", TotalFreeSpace = 2UL << 30 }] });
+        storage.SetOptions(new CommandLineOptions { Submodules = ["ChkDsk"] });
+        var wired = new Wired(new NetworkDeviceInfo { Name = "eth0" });
+        wired.SetOptions(new CommandLineOptions { Submodules = ["PingDiagnostic"] });
+
+        fan.Run();
+
+        Assert.Equal((1, 1), (fan.GetProgress().CurrentStep, fan.GetProgress().Steps));
+        Assert.Equal((1, 1), (storage.GetProgress().Steps, wired.GetProgress().Steps));
+    }
+
+    [Fact]
+    public void FanWithAnInstallErrorIsAWarning()
+    {
+        NewRun();
+        var fan = new FanDeviceInfo { Availability = FanDeviceInfo.FanAvailabilityCode.InstallError };
+        var test = new FanAvailabilityTest(fan, null!) { LogFile = new DiagnosticLog("fan") };
+
+        test.Run();
+
+        Assert.Equal(ResultCodes.DIAG_WARNING, test.GetResult().GetResultCode());
+    }
+
+    [Fact]
+    public async Task BenchmarkCancelledAfterItsFileIsMadeLeavesNothingOnTheVolume()
+    {
+        var volume = NewRun();
+        var info = new VolumeInfo { VolumeName = volume, TotalFreeSpace = 2UL << 30 };
+        var benchmark = new Benchmark(new StorageDeviceInfo(), info, null!) { LogFile = new DiagnosticLog("storage") };
+        var folder = Path.Combine(volume, "DrariRa");
+
+        var run = Task.Run(benchmark.Run);
+        Assert.True(SpinWait.SpinUntil(() => Directory.Exists(folder), 60_000));
+        GenericDiagnostic.CancelationTokenSource.Cancel();
+        await run.WaitAsync(TimeSpan.FromMinutes(2));
+
+        Assert.Equal(ResultCodes.DIAG_WARNING, benchmark.GetResult().GetResultCode());
+        Assert.False(Directory.Exists(folder));
+    }
+
+    [Fact]
+    public void PowerCapabilitiesAreReadFromTheNativeLayout()
+    {
+        // GetPwrCapabilities fills one-byte BOOLEANs, then three DWORD pairs of battery scale from
+        // byte 32 and the wake states from byte 56.
+        var native = Marshal.AllocHGlobal(256);
+        try
+        {
+            Marshal.Copy(new byte[256], 0, native, 256);
+            Marshal.WriteByte(native, 5, 1);
+            Marshal.WriteByte(native, 13, 1);
+            Marshal.WriteByte(native, 30, 1);
+            Marshal.WriteInt32(native, 36, 100);
+            Marshal.WriteInt32(native, 64, 4);
+
+            var c = Marshal.PtrToStructure<PowerManagement.SystemPowerCapabilities>(native);
+
+            Assert.Equal((true, false, true, true, PowerManagement.SystemPowerStateAc.PowerSystemSleeping3),
+                (c.SystemS3, c.SystemS4, c.ThermalControl, c.SystemBatteriesPresent, c.RtcWake));
+            Assert.Equal(100u, c.BatteryScale[0].Capacity);
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(native);
         }
     }
 
