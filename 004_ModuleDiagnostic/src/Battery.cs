@@ -21,8 +21,7 @@ namespace ModuleDiagnostic
 
             AddModule(new BatteryDiagnostic(batteryInfo, this));
 
-            // Computed once from every sub-module, including disabled ones, while GetProgress
-            // counts only enabled ones.
+            // Computed from every sub-module; GetProgress counts again only the enabled ones.
             Progress.Steps = batteryModules.Sum(module => module.GetProgress().Steps);
         }
 
@@ -45,12 +44,15 @@ namespace ModuleDiagnostic
         public override DiagnosticProgress GetProgress()
         {
             int currentStep = 0;
+            int totalSteps = 0;
             foreach (var module in batteryModules.Where(module => Options.CheckOption(Options.Submodules, module)))
             {
                 currentStep += module.GetProgress().CurrentStep;
+                totalSteps += module.GetProgress().Steps;
             }
 
             Progress.CurrentStep = currentStep;
+            Progress.Steps = totalSteps;
             return Progress;
         }
 

@@ -54,9 +54,14 @@ namespace ModuleDiagnostic
         public override DiagnosticProgress GetProgress()
         {
             int progress = 0;
+            int steps = 0;
             foreach (GenericDiagnostic module in cpuModules.Where(module => Options.CheckOption(Options.Submodules, module)))
+            {
                 progress += module.GetProgress().CurrentStep;
+                steps += module.GetProgress().Steps;
+            }
             Progress.CurrentStep = progress;
+            Progress.Steps = steps;
             return Progress;
         }
 

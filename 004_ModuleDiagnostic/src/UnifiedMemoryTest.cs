@@ -24,8 +24,8 @@ namespace ModuleDiagnostic
 
             AddModule(new MemoryClusterDiagnostic(memoryInfo, this));
 
-            // Progress.Steps is the total of all submodules' steps, whether or not they end up
-            // selected.
+            // Progress.Steps is the total of all submodules' steps; GetProgress totals again only the
+            // selected ones.
             foreach (GenericDiagnostic subModule in memoryModules)
             {
                 Progress.Steps += subModule.GetProgress().Steps;
@@ -52,21 +52,24 @@ namespace ModuleDiagnostic
         }
 
         /// <summary>
-        /// The current step is recomputed on every call as the sum of the selected submodules'
-        /// current steps. Any value stored earlier is overwritten.
+        /// The current step and the total are recomputed on every call as the sums of the selected
+        /// submodules' steps. Any value stored earlier is overwritten.
         /// </summary>
         public override DiagnosticProgress GetProgress()
         {
             int executedModules = 0;
+            int totalSteps = 0;
             foreach (GenericDiagnostic module in memoryModules)
             {
                 if (Options.CheckOption(Options.Submodules, module))
                 {
                     executedModules += module.GetProgress().CurrentStep;
+                    totalSteps += module.GetProgress().Steps;
                 }
             }
 
             Progress.CurrentStep = executedModules;
+            Progress.Steps = totalSteps;
 
             return Progress;
         }

@@ -85,11 +85,16 @@ namespace ModuleDiagnostic
         public override DiagnosticProgress GetProgress()
         {
             int progress = 0;
-            // Only selected submodules count toward the current step, matching the set that Run
-            // executes.
+            int steps = 0;
+            // Only selected submodules count toward the current step and the total, matching the
+            // set that Run executes.
             foreach (GenericDiagnostic module in this.videoModules.Where(module => Options.CheckOption(Options.Submodules, module)))
+            {
                 progress += module.GetProgress().CurrentStep;
+                steps += module.GetProgress().Steps;
+            }
             Progress.CurrentStep = progress;
+            Progress.Steps = steps;
             return Progress;
         }
 

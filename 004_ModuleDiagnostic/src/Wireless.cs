@@ -34,7 +34,7 @@ namespace ModuleDiagnostic
             AddModule(new TraceRouteDiagnostic(wirelessInfo, this));
             AddModule(new RssiDiagnostic(wirelessInfo, this));
 
-            // Steps totals all four submodules, while GetProgress sums only the submodules
+            // Steps totals all four submodules; GetProgress totals again only the submodules
             // selected in Options.
             int totalSteps = 0;
             foreach (GenericDiagnostic module in wirelessModules)
@@ -73,12 +73,15 @@ namespace ModuleDiagnostic
         {
             // Calculate the current sum of all submodules current progress
             int currentStep = 0;
+            int totalSteps = 0;
             foreach (GenericDiagnostic module in wirelessModules.Where(module => Options.CheckOption(Options.Submodules, module)))
             {
                 currentStep += module.GetProgress().CurrentStep;
+                totalSteps += module.GetProgress().Steps;
             }
 
             Progress.CurrentStep = currentStep;
+            Progress.Steps = totalSteps;
 
             return Progress;
         }

@@ -120,11 +120,13 @@ public class ModuleDiagnosticCoreTests
         storage.SetOptions(new CommandLineOptions { Submodules = ["ChkDsk"] });
         var wired = new Wired(new NetworkDeviceInfo { Name = "eth0" });
         wired.SetOptions(new CommandLineOptions { Submodules = ["PingDiagnostic"] });
+        var wireless = new Wireless(new NetworkDeviceInfo { Name = "wlan0" });
+        wireless.SetOptions(new CommandLineOptions { Submodules = ["PingDiagnostic"] });
 
         fan.Run();
 
         Assert.Equal((1, 1), (fan.GetProgress().CurrentStep, fan.GetProgress().Steps));
-        Assert.Equal((1, 1), (storage.GetProgress().Steps, wired.GetProgress().Steps));
+        Assert.Equal((1, 1, 1), (storage.GetProgress().Steps, wired.GetProgress().Steps, wireless.GetProgress().Steps));
     }
 
     [Fact]
