@@ -16,7 +16,7 @@ public static partial class ExceptionExtensions
         if (userStackTraceLines.Count == 0)
             return exception.Message + Environment.NewLine + environmentStackTrace;
 
-        // remove line which contains '___' medthod from user code
+        // remove line which contains '___' method from user code
         userStackTraceLines.RemoveAt(0);
 
         // An exception that was never thrown has no stack trace, and this yields an empty result.
@@ -45,12 +45,12 @@ public static partial class ExceptionExtensions
 
     private static List<string> GetUserStackTraceLines(string fullStackTrace)
     {
-        var regex = MyRegex();
+        var regex = SourceLocatedFrameRegex();
         return GetStackTraceLines(fullStackTrace).Where(
             stackTraceLine => regex.IsMatch(stackTraceLine)
         ).ToList();
     }
 
     [GeneratedRegex(@"([^\)]*\)) in (.*):line (\d)*$")]
-    private static partial Regex MyRegex();
+    private static partial Regex SourceLocatedFrameRegex();
 }

@@ -27,9 +27,8 @@ public static class Project
     /// </summary>
     public static string GetPathDirectoryAppDataLocal(string folderName)
     {
-        var v1 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        var result = Path.Combine(v1, ApplicationProcessesName);
-        return Path.Combine(result, folderName);
+        var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        return Path.Combine(localAppData, ApplicationProcessesName, folderName);
     }
 
     /// <summary>
@@ -45,8 +44,7 @@ public static class Project
                 return versionInfo.FileVersion;
 
             // A missing FileVersion is logged and replaced with a fixed fallback.
-            InfoLogger infoLogger = new();
-            infoLogger.WriteLog("ApplicationVersion is null");
+            new InfoLogger().WriteLog("ApplicationVersion is null");
             return "1.0.0";
         }
     }

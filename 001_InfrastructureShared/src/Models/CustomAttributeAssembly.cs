@@ -11,22 +11,22 @@ public class CustomAttributeAssembly: Attribute
     /// Arguments are positional: their order must match the property order assigned below.
     /// </summary>
     public CustomAttributeAssembly(
-        string value1,
-        string value2,
-        string value3,
-        string value4,
-        string value5,
-        string value6,
-        string value7
+        string defaultPageView,
+        string namespaceProject,
+        string moduleClassName,
+        string signature,
+        string menuName,
+        string menuIconName,
+        string menuRegion
     )
     {
-        DefaultPageView = value1;
-        NamespaceProject = value2;
-        ModuleClassName = value3;
-        Signature = value4;
-        MenuName = value5;
-        MenuIconName = value6;
-        MenuRegion = value7;
+        DefaultPageView = defaultPageView;
+        NamespaceProject = namespaceProject;
+        ModuleClassName = moduleClassName;
+        Signature = signature;
+        MenuName = menuName;
+        MenuIconName = menuIconName;
+        MenuRegion = menuRegion;
     }
 
     public string DefaultPageView { get; }
