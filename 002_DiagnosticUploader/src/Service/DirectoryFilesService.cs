@@ -13,8 +13,8 @@ namespace DiagnosticUploader.Service
 {
     internal static class DirectoryFilesService
     {
-        private static readonly string TicketDirectory = Project.GetPathDirectoryAppDataLocal("Ticket");
-        private static readonly string ModuleAgentClientDataPath = Path.Combine(TicketDirectory, "agent_client_data.json");
+        private static readonly string TicketDirectory = Project.GetPathDirectoryAppDataLocal(DirectoryModuleAgentClientData);
+        private static readonly string ModuleAgentClientDataPath = Path.Combine(TicketDirectory, ModuleAgentJsonName);
         private const string NameDiagnosticJson = "diagnostic_config.log";
         private const string DirectoryModuleAgentClientData = "Ticket";
         private const string ModuleAgentJsonName = "agent_client_data.json";
@@ -136,9 +136,9 @@ namespace DiagnosticUploader.Service
             }
 
             var directoryPaxLogs = AppSettings.GetDirectoryPaxLogs();
-            foreach (var directory in directoryPaxLogs.GetFiles("*.zip"))
+            foreach (var zipFile in directoryPaxLogs.GetFiles("*.zip"))
             {
-                File.Delete(directory.FullName);
+                File.Delete(zipFile.FullName);
             }
         }
         

@@ -27,8 +27,8 @@ internal static class SendMessageService
             foreach (var zipFile in zipFiles)
             {
                 var zipStream = new MemoryStream();
-                await using var fileM = new FileStream(zipFile.PathDiagnosticZip, FileMode.Open, FileAccess.Read);
-                await fileM.CopyToAsync(zipStream);
+                await using var zipFileStream = new FileStream(zipFile.PathDiagnosticZip, FileMode.Open, FileAccess.Read);
+                await zipFileStream.CopyToAsync(zipStream);
             
                 var directoryName = Path.GetFileNameWithoutExtension(zipFile.PathDiagnosticZip) ?? "";
             
@@ -114,12 +114,12 @@ internal static class SendMessageService
             sqsConfig);
     }
     
-    private static async Task<SendMessageBatchResponse> SendMessage(string qUrl, List<SendMessageBatchRequestEntry> messages)
+    private static async Task<SendMessageBatchResponse> SendMessage(string queueUrl, List<SendMessageBatchRequestEntry> messages)
     {
         try
         {
             using var client = GetClient();
-            var response = await client.SendMessageBatchAsync(qUrl, messages);
+            var response = await client.SendMessageBatchAsync(queueUrl, messages);
 
             // A 503 is turned into an exception, while a gateway timeout is only logged and
             // returned, leaving the caller to compare counts. Other statuses are returned without

@@ -13,9 +13,8 @@ internal static class SystemService
         var serialNumber = string.Empty;
         using var serialSearcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_BIOS");
 
-        foreach (var o in serialSearcher.Get())
+        foreach (var managementObject in serialSearcher.Get())
         {
-            var managementObject = (ManagementObject)o;
             serialNumber = managementObject["SerialNumber"].ToString();
         }
 
@@ -30,9 +29,8 @@ internal static class SystemService
         var model = string.Empty;
         using var modelSearcher = new ManagementObjectSearcher("SELECT Model FROM Win32_ComputerSystem");
 
-        foreach (var o in modelSearcher.Get())
+        foreach (var managementObject in modelSearcher.Get())
         {
-            var managementObject = (ManagementObject)o;
             model = managementObject["Model"]?.ToString();
         }
 
