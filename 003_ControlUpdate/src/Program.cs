@@ -21,11 +21,11 @@ try
     }
     else
     {
-        var compareVersion = AutoUpdateService.CompareVersions(
+        var isUpToDate = AutoUpdateService.CompareVersions(
                 newVersionFile.latestVersion,
                 installedVersion);
 
-        if (compareVersion)
+        if (isUpToDate)
         {
             Exit();
         }

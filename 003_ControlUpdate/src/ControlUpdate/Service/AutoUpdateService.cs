@@ -12,7 +12,7 @@ namespace ControlUpdate.Service
 {
     internal abstract class AutoUpdateService
     {
-        private const string TextNameInBucket = $"control-new-version.json";
+        private const string TextNameInBucket = "control-new-version.json";
         private static readonly string PathDownloadSave = Project.GetPathDirectoryAppDataLocal("Update") + Path.DirectorySeparatorChar;
 
         public static AmazonS3Client Connect()
@@ -48,9 +48,9 @@ namespace ControlUpdate.Service
         public static bool CompareVersions(string latestVersion, string installedVersion)
         {
             var bucketVersion = new Version(latestVersion);
-            var installedVesion = new Version(installedVersion);
+            var currentVersion = new Version(installedVersion);
 
-            return bucketVersion.CompareTo(installedVesion) <= 0;
+            return bucketVersion.CompareTo(currentVersion) <= 0;
         }
 
         public static void DownloadFiles(AmazonS3Client client)
