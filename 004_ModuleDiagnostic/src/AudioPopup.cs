@@ -67,7 +67,7 @@ namespace ModuleDiagnostic
             {
                 await Task.Delay(1000);
                 Timeout--;
-                Dialog.Title = $"O som foi ouvido corretamente?";
+                Dialog.Title = "O som foi ouvido corretamente?";
             }
 
             if (Timeout == 0)

@@ -35,7 +35,7 @@ namespace ModuleDiagnostic
             {
                 Name = "dialog",
                 Message = "Este teste pode levar um grande tempo e estressar a bateria. Deseja continuar?",
-                Title = $"Atenção!",
+                Title = "Atenção!",
                 PrimaryButtonText = option1,
                 SecondaryButtonText = option2,
                 PrimaryButtonAction = FirstButtonPressed,
@@ -64,7 +64,7 @@ namespace ModuleDiagnostic
             {
                 await Task.Delay(1000);
                 Timeout--;
-                Dialog.Title = $"Deseja continuar?";
+                Dialog.Title = "Deseja continuar?";
             }
 
             if (Timeout == 0)

@@ -69,7 +69,7 @@ namespace ModuleDiagnostic
             {
                 await Task.Delay(1000);
                 Timeout--;
-                Dialog.Title = $"Confirmação";
+                Dialog.Title = "Confirmação";
             }
 
             if (Timeout == 0)
@@ -80,10 +80,8 @@ namespace ModuleDiagnostic
 
         private void FirstButtonPressed(object sender, RoutedEventArgs e)
         {
-            LogContext logContext = LogContext.Instance;
-            logContext.deleteLogFolder();
-            DiagnosticSettingsController diagnosticSettingsController = new DiagnosticSettingsController();
-            diagnosticSettingsController.ResetRegistry();
+            LogContext.Instance.deleteLogFolder();
+            new DiagnosticSettingsController().ResetRegistry();
             // With the logs gone there is nothing to delete, export or report. So both buttons are
             // disabled and the report is hidden.
             CloseDialog();

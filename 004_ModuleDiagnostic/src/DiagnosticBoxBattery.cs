@@ -272,7 +272,7 @@ namespace ModuleDiagnostic
             BatteryTestUI.TestProgressLabel.Margin = new Thickness(60, 0, 10, 0);
             BatteryTestUI.TestProgressLabel.FontFamily = BoldFont;
 
-            StackPanel sp = new StackPanel()
+            StackPanel testProgressRow = new StackPanel()
             {
                 Orientation = Orientation.Horizontal,
             };
@@ -295,11 +295,11 @@ namespace ModuleDiagnostic
             BatteryTestUI.TestProgressPercentageLabel.Width = 50;
 
 
-            sp.Children.Add(BatteryTestUI.TestProgressPercentageLabel);
-            sp.Children.Add(BatteryTestUI.TestProgressBar);
+            testProgressRow.Children.Add(BatteryTestUI.TestProgressPercentageLabel);
+            testProgressRow.Children.Add(BatteryTestUI.TestProgressBar);
 
             containerTest.Children.Add(BatteryTestUI.TestProgressLabel);
-            containerTest.Children.Add(sp);
+            containerTest.Children.Add(testProgressRow);
             containerTest.Children.Add(new Separator());
 
 
@@ -309,7 +309,7 @@ namespace ModuleDiagnostic
             BatteryTestUI.ExpectedBatteryChargeLabel.Margin = new Thickness(60, 0, 10, 0);
             BatteryTestUI.ExpectedBatteryChargeLabel.FontFamily = BoldFont;
 
-            StackPanel sp2 = new StackPanel()
+            StackPanel expectedChargeRow = new StackPanel()
             {
                 Orientation = Orientation.Horizontal,
             };
@@ -325,11 +325,11 @@ namespace ModuleDiagnostic
             BatteryTestUI.ExpectedBatteryChargePercentageLabel.Margin = new Thickness(60, 0, 10, 0);
             BatteryTestUI.ExpectedBatteryChargePercentageLabel.Width = 50;
 
-            sp2.Children.Add(BatteryTestUI.ExpectedBatteryChargePercentageLabel);
-            sp2.Children.Add(BatteryTestUI.ExpectedBatteryChargeProgressBar);
+            expectedChargeRow.Children.Add(BatteryTestUI.ExpectedBatteryChargePercentageLabel);
+            expectedChargeRow.Children.Add(BatteryTestUI.ExpectedBatteryChargeProgressBar);
 
             containerTest.Children.Add(BatteryTestUI.ExpectedBatteryChargeLabel);
-            containerTest.Children.Add(sp2);
+            containerTest.Children.Add(expectedChargeRow);
             containerTest.Children.Add(new Separator());
 
             BatteryTestUI.CurrentBatteryChargeLabel.Text = "Carga real da bateria";
@@ -338,7 +338,7 @@ namespace ModuleDiagnostic
             BatteryTestUI.CurrentBatteryChargeLabel.Margin = new Thickness(60, 0, 10, 0);
             BatteryTestUI.CurrentBatteryChargeLabel.FontFamily = BoldFont;
 
-            StackPanel sp3 = new StackPanel()
+            StackPanel currentChargeRow = new StackPanel()
             {
                 Orientation = Orientation.Horizontal,
             };
@@ -354,11 +354,11 @@ namespace ModuleDiagnostic
             BatteryTestUI.CurrentBatteryChargePercentageLabel.Margin = new Thickness(60, 0, 10, 0);
             BatteryTestUI.CurrentBatteryChargePercentageLabel.Width = 50;
 
-            sp3.Children.Add(BatteryTestUI.CurrentBatteryChargePercentageLabel);
-            sp3.Children.Add(BatteryTestUI.CurrentBatteryChargeProgressBar);
+            currentChargeRow.Children.Add(BatteryTestUI.CurrentBatteryChargePercentageLabel);
+            currentChargeRow.Children.Add(BatteryTestUI.CurrentBatteryChargeProgressBar);
 
             containerTest.Children.Add(BatteryTestUI.CurrentBatteryChargeLabel);
-            containerTest.Children.Add(sp3);
+            containerTest.Children.Add(currentChargeRow);
             containerTest.Children.Add(new Separator());
 
             batteryTestContainerGrid.Children.Add(containerTest);
@@ -367,10 +367,10 @@ namespace ModuleDiagnostic
             StackContent.Children.Add(batteryTestGrid);
 
             // The result row starts hidden and only appears when SetResult runs.
-            ResultBorder baptx = new ResultBorder(MainPage, "Bateria");
+            ResultBorder resultBorder = new ResultBorder(MainPage, "Bateria");
 
-            StackContent.Children.Add(baptx.GetBorder());
-            ResultsBattery = baptx;
+            StackContent.Children.Add(resultBorder.GetBorder());
+            ResultsBattery = resultBorder;
             expander.Content = StackContent;
 
             // Hidden, unlike Collapsed, keeps the layout space, so the section does not change
@@ -422,7 +422,6 @@ namespace ModuleDiagnostic
 
                 FinalExpanderStatus.Source = GetImageSource(ImageToDisplay);
                 FinalExpanderStatus.Visibility = Visibility.Visible;
-                FinalExpanderStatus.Visibility = Visibility.Visible;
 
                 ProgressBarAnimation.Visibility = Visibility.Hidden;
                 ProgressBarTracking.Visibility = Visibility.Hidden;
@@ -440,12 +439,12 @@ namespace ModuleDiagnostic
         /// </summary>
         public void SetResult(ResultCodes result, List<string> resultMessages)
         {
-            Border bd = ResultsBattery.GetBorder();
+            Border resultBorder = ResultsBattery.GetBorder();
             // Invoke is synchronous: the caller waits until the border is shown and animated
             // before the header status is set.
             MainPage.Dispatcher.Invoke(() =>
             {
-                bd.Visibility = Visibility.Visible;
+                resultBorder.Visibility = Visibility.Visible;
                 ResultsBattery.SetResult(result, resultMessages);
 
                 // The animation holds its end value after the 0.5 s, so Height stays at 40 and
@@ -457,7 +456,7 @@ namespace ModuleDiagnostic
                     Duration = new Duration(TimeSpan.FromSeconds(0.5))
                 };
 
-                bd.BeginAnimation(FrameworkElement.HeightProperty, animation);
+                resultBorder.BeginAnimation(FrameworkElement.HeightProperty, animation);
             });
 
             SetFinalStatus(result, resultMessages);

@@ -108,9 +108,7 @@ namespace ModuleDiagnostic.Views
         protected void InitializeComponent(StackPanel DiagnosticContainer)
         {
             // Expander
-            Expander thisExpander = new();
-
-            CurrentUiObject = thisExpander; // Avaliable in GenericDiagnosticBox and all child classes
+            CurrentUiObject = new(); // Available in GenericDiagnosticBox and all child classes
             SetExpanderHeader(CurrentUiObject);      // 1) Create Header
             DiagnosticContainer.Children.Add(CurrentUiObject); // 2) Add Header
 
@@ -432,7 +430,7 @@ namespace ModuleDiagnostic.Views
         protected Border CreateSubmoduleRow(string subModuleObjName, string subModuleDisplayName)
         {
             // border
-            Border borderRow1 = new()
+            Border rowBorder = new()
             {
                 // Set it by default
                 Name = subModuleObjName + DiagnosticName,
@@ -496,8 +494,8 @@ namespace ModuleDiagnostic.Views
             // Same cell as the progress bar. Visibility decides which one is seen.
             Grid.SetColumn(doneIcon, 1);
             moduleStatusGrid.Children.Add(doneIcon);
-            borderRow1.Child = moduleStatusGrid;
-            return borderRow1;
+            rowBorder.Child = moduleStatusGrid;
+            return rowBorder;
         }
 
         protected ToolTip CreateToolTip(string name)

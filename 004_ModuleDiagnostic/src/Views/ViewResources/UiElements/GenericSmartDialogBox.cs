@@ -145,8 +145,8 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 			Timeout = options.Timeout;
 			// Clamp to the range, e.g. 300 becomes 450 and 2000 becomes 1024; height 100 becomes
 			// 250.
-			width = ((options.Width <= 1024) ? ((options.Width >= 450) ? options.Width : 450) : 1024);
-			height = ((options.Height <= 600) ? ((options.Height >= 250) ? options.Height : 250) : 600);
+			width = ((options.Width <= maxWidth) ? ((options.Width >= 450) ? options.Width : 450) : maxWidth);
+			height = ((options.Height <= maxHeight) ? ((options.Height >= 250) ? options.Height : 250) : maxHeight);
 			PrimaryButtonAction = options.PrimaryButtonAction;
 			SecondaryButtonAction = options.SecondaryButtonAction;
 			NeutralButtonAction = options.NeutralButtonAction;
@@ -363,7 +363,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 				Padding = new Thickness(0.0),
 				Margin = new Thickness(0.0),
 				Width = width,
-				MaxWidth = 1024.0,
+				MaxWidth = maxWidth,
 				BorderBrush = Brushes.LightGray,
 				BorderThickness = new Thickness(1.0)
 			};
@@ -413,9 +413,9 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 				Padding = new Thickness(0.0),
 				Margin = new Thickness(10.0),
 				Width = width,
-				MaxWidth = 1024.0,
+				MaxWidth = maxWidth,
 				Height = height,
-				MaxHeight = 600.0,
+				MaxHeight = maxHeight,
 				BorderBrush = Brushes.LightGray,
 				BorderThickness = new Thickness(1.0),
 				HorizontalAlignment = HorizontalAlignment.Center,
@@ -428,9 +428,8 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 				ShadowDepth = 3.0,
 				Opacity = 0.3
 			};
-			Border cborder = smartDialogContentBorder;
-			cborder.Child = smartDialogContainer;
-			Border result = new Border
+			smartDialogContentBorder.Child = smartDialogContainer;
+			Border overlay = new Border
 			{
 				Name = "SmartDialogOverlay",
 				Background = new SolidColorBrush(Colors.Transparent),
@@ -438,14 +437,13 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements
 				VerticalAlignment = VerticalAlignment.Stretch
 			};
 			// Starts hidden; Show makes it visible.
-			result.Visibility = Visibility.Collapsed;
-			Border overlay = result;
+			overlay.Visibility = Visibility.Collapsed;
 			// Swallows clicks so they do not reach the page behind the modal.
 			overlay.MouseDown += delegate(object s, MouseButtonEventArgs e)
 			{
 				e.Handled = true;
 			};
-			overlay.Child = cborder;
+			overlay.Child = smartDialogContentBorder;
 			// Draws above the other children that share the cell.
 			Panel.SetZIndex(overlay, 2);
 			// Uses row 4 of the host grid. WPF puts an element in the last row when the grid has

@@ -28,8 +28,8 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
     // Elements
     private Image MicAnimation;
     private ProgressBar AudioOutputProgressBar;
-    private TextBlock LableIn;
-    private TextBlock CurrentDeviceLableIn;
+    private TextBlock LabelIn;
+    private TextBlock CurrentDeviceLabelIn;
 
     // Others
     private readonly Expander MicExpander = new Expander();
@@ -112,7 +112,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
             Margin = new Thickness(20, 10, 5, 0)
         };
 
-        CurrentDeviceLableIn = new TextBlock()
+        CurrentDeviceLabelIn = new TextBlock()
         {
             Style = TextBoxStyle,
             FontFamily = BoldFont,
@@ -127,7 +127,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
             Width = 360
         };
 
-        ExpanderOutBorder.Child = CurrentDeviceLableIn;
+        ExpanderOutBorder.Child = CurrentDeviceLabelIn;
 
         RightPanel.Children.Add(ExpanderOutBorder);
         RightPanel.Children.Add(ExpanderInBorder);
@@ -186,7 +186,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
 
         microphoneArea.Children.Add(MicIcon);
 
-        LableIn = new TextBlock()
+        LabelIn = new TextBlock()
         {
             Style = TextBoxStyle,
             FontFamily = BoldFont,
@@ -197,9 +197,9 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
             HorizontalAlignment = HorizontalAlignment.Center
         };
 
-        statusSpot.Children.Add(LableIn);
+        statusSpot.Children.Add(LabelIn);
 
-        TextBlock currentLevelLable = new TextBlock()
+        TextBlock currentLevelLabel = new TextBlock()
         {
             Style = TextBoxStyle,
             FontFamily = NormalFont,
@@ -210,7 +210,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
             HorizontalAlignment = HorizontalAlignment.Center
         };
 
-        statusSpot.Children.Add(currentLevelLable);
+        statusSpot.Children.Add(currentLevelLabel);
 
         AudioOutputProgressBar = new ProgressBar
         {
@@ -235,7 +235,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
             Margin = new Thickness(10, 10, 0, 10)
         };
 
-        TextBlock pendingTestsLable = new TextBlock
+        TextBlock pendingTestsLabel = new TextBlock
         {
             Style = TextBoxStyle,
             FontFamily = NormalFont,
@@ -245,9 +245,9 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
             Margin = new Thickness(0, 0, 0, 0)
         };
 
-        Grid.SetColumn(pendingTestsLable, 0);
+        Grid.SetColumn(pendingTestsLabel, 0);
 
-        leftPanel.Children.Add(pendingTestsLable);
+        leftPanel.Children.Add(pendingTestsLabel);
 
         Border SpotForAudioDevices = new Border()
         {
@@ -417,7 +417,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
                 // an empty dictionary gives false.
                 bool result = AudioDataShare.InputDevicesStatus.Any(p => p.Value.GetValueOrDefault());
 
-                bool noneConnect = AudioDataShare.SelectedInputDevices.Count == 0;
+                bool noneSelected = AudioDataShare.SelectedInputDevices.Count == 0;
 
                 bool isDeviceDisconnected = AudioDataShare.AudioDeviceDisconnected;
 
@@ -426,7 +426,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
                 // Icon precedence: any passing device shows the check. Otherwise interruption, no
                 // selection or a disconnection shows the warning, and only what is left shows the
                 // negative icon.
-                string uriIcon = result ? CheckCircleIcon : testInterrupted ? WarningIcon : noneConnect ? WarningIcon : isDeviceDisconnected ? WarningIcon : NegativeIcon;
+                string uriIcon = result ? CheckCircleIcon : testInterrupted ? WarningIcon : noneSelected ? WarningIcon : isDeviceDisconnected ? WarningIcon : NegativeIcon;
 
                 var iconFinalStatus = GetImageSource(uriIcon);
 
@@ -438,7 +438,7 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
                     FinalExpanderStatus.ToolTip = CreateToolTip("O dissollelor foi desconectado.");
                     ToolTipService.SetInitialShowDelay(FinalExpanderStatus, 10);
                 }
-                else if (noneConnect)
+                else if (noneSelected)
                 {
                     FinalExpanderStatus.ToolTip = CreateToolTip("Nenhum dissollelor foi selecionado");
                     ToolTipService.SetInitialShowDelay(FinalExpanderStatus, 10);
@@ -557,8 +557,8 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
 
     public void SetMessageMicSession(string name)
     {
-        if (LableIn != null)
-            LableIn.Text = name;
+        if (LabelIn != null)
+            LabelIn.Text = name;
     }
 
     public Expander GetMicExpanderElement()
@@ -572,12 +572,12 @@ public class DiagnosticBoxAudioIn : GenericDiagnosticBox
     /// </summary>
     public void SetInCurrentDeviceLabel(string name)
     {
-        CurrentDeviceLableIn.Text = name;
+        CurrentDeviceLabelIn.Text = name;
     }
 
     public void ResetInCurrentDeviceLabel()
     {
-        CurrentDeviceLableIn!.Text = "Esperando dissollelor";
+        CurrentDeviceLabelIn!.Text = "Esperando dissollelor";
     }
 
     public void ShowUserDialogAskResult()

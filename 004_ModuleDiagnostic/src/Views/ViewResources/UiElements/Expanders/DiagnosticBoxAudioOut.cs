@@ -24,8 +24,8 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
         private Image LeftAudioAnimation;
         private Image RightAudioAnimation;
         private ProgressBar AudioOutputProgressBar;
-        private TextBlock LableOut;
-        private TextBlock CurrentDeviceLableOut;
+        private TextBlock LabelOut;
+        private TextBlock CurrentDeviceLabelOut;
         private readonly Expander AudioExpander = new Expander();
         private bool CheckPerformed = false;
         private bool IsShowingAskResult = false;
@@ -47,7 +47,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
         public override void CreateComponent(Page page, StackPanel diagnosticContainer, string name, string displayName, string deviceName, string? description, string icon, List<AudioDeviceInfo.DeviceProperties> outputDevices, float? initialVolume)
         {
             SetInitialVolume(initialVolume);
-            OutputDevices = (List<AudioDeviceInfo.DeviceProperties>)outputDevices;
+            OutputDevices = outputDevices;
             MainGrid = (Grid)page.FindName("DiagnosticsGrid");
 
             base.CreateComponent(page, diagnosticContainer, name, displayName, deviceName, description, icon);
@@ -98,7 +98,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
                 Margin = new Thickness(20, 10, 5, 0)
             };
 
-            CurrentDeviceLableOut = new TextBlock
+            CurrentDeviceLabelOut = new TextBlock
             {
                 Style = TextBoxStyle,
                 FontFamily = BoldFont,
@@ -114,12 +114,12 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
 
             };
 
-            BorderPrincipal.Child = CurrentDeviceLableOut;
+            BorderPrincipal.Child = CurrentDeviceLabelOut;
 
             PlaceToSetDeviceName.Children.Add(BorderPrincipal);
 
 
-            Border BorderAbaix = new Border
+            Border BorderAbaixo = new Border
             {
                 Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FEFEFE")!),
                 VerticalAlignment = VerticalAlignment.Center,
@@ -129,10 +129,10 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
                 Margin = new Thickness(20, 10, 5, 10),
             };
 
-            PlaceToSetDeviceName.Children.Add(BorderAbaix);
+            PlaceToSetDeviceName.Children.Add(BorderAbaixo);
             StackPanel PlaceToSetAudioTest = new StackPanel();
 
-            LableOut = new TextBlock
+            LabelOut = new TextBlock
             {
                 Style = TextBoxStyle,
                 FontFamily = BoldFont,
@@ -143,12 +143,12 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
                 HorizontalAlignment = HorizontalAlignment.Center,
             };
 
-            PlaceToSetAudioTest.Children.Add(LableOut);
+            PlaceToSetAudioTest.Children.Add(LabelOut);
 
             Grid AnimaContainer = new Grid();
             PlaceToSetAudioTest.Children.Add(AnimaContainer);
 
-            Grid DierctionRight = new Grid()
+            Grid DirectionRight = new Grid()
             {
                 Width = 45,
                 Height = 100,
@@ -167,7 +167,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
                 HorizontalAlignment = HorizontalAlignment.Center,
             };
 
-            DierctionRight.Children.Add(DirectionNameRight);
+            DirectionRight.Children.Add(DirectionNameRight);
 
             RightAudioAnimation = new Image
             {
@@ -197,7 +197,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
             };
             beginBlinkTrigger.Actions.Add(beginningStoryboardRight);
             RightAudioAnimation.Triggers.Add(beginBlinkTrigger);
-            DierctionRight.Children.Add(RightAudioAnimation);
+            DirectionRight.Children.Add(RightAudioAnimation);
 
             Image SpeakerIconRight = new Image
             {
@@ -210,8 +210,8 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
             };
             RenderOptions.SetBitmapScalingMode(SpeakerIconRight, BitmapScalingMode.HighQuality);
 
-            DierctionRight.Children.Add(SpeakerIconRight);
-            AnimaContainer.Children.Add(DierctionRight);
+            DirectionRight.Children.Add(SpeakerIconRight);
+            AnimaContainer.Children.Add(DirectionRight);
 
 
             Grid DirectionLeft = new Grid()
@@ -313,7 +313,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
 
             PlaceToSetAudioTest.Children.Add(AudioOutputProgressBar);
 
-            BorderAbaix.Child = PlaceToSetAudioTest;
+            BorderAbaixo.Child = PlaceToSetAudioTest;
             ContainerRight.Children.Add(PlaceToSetDeviceName);
             MainGrid.Children.Add(ContainerRight);
 
@@ -365,9 +365,9 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
             {
                 // Result rows are keyed by DeviceName. Dictionary.Add throws if two devices share
                 // a name, and SetResult needs the same name to find the row.
-                ResultBorder resutBorder = new ResultBorder(MainPage, device.DeviceName);
-                AudioOutStack.Children.Add(resutBorder.GetBorder());
-                ResultsAudio.Add(device.DeviceName, resutBorder);
+                ResultBorder resultBorder = new ResultBorder(MainPage, device.DeviceName);
+                AudioOutStack.Children.Add(resultBorder.GetBorder());
+                ResultsAudio.Add(device.DeviceName, resultBorder);
             }
 
             return AudioOutStack;
@@ -607,7 +607,7 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
         {
             if (level != null && AudioOutputProgressBar != null)
             {
-                AudioOutputProgressBar.Value = (int)(level * 100)!;
+                AudioOutputProgressBar.Value = (int)(level * 100);
             }
         }
 
@@ -691,9 +691,9 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
 
         public void SetMessageAudioSession(string name)
         {
-            if (LableOut is not null)
+            if (LabelOut is not null)
             {
-                LableOut.Text = name;
+                LabelOut.Text = name;
             }
         }
 
@@ -705,12 +705,12 @@ namespace ModuleDiagnostic.Views.ViewResources.UiElements.Expanders
 
         public void SetOutCurrentDeviceLabel(string name)
         {
-            CurrentDeviceLableOut.Text = name;
+            CurrentDeviceLabelOut.Text = name;
         }
 
         public void ResetOutCurrentDeviceLabel()
         {
-            CurrentDeviceLableOut.Text = "Esperando dissollelor";
+            CurrentDeviceLabelOut.Text = "Esperando dissollelor";
         }
 
         /// <summary>
