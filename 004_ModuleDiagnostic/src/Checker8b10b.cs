@@ -56,12 +56,12 @@ namespace ModuleDiagnostic
             Result.AddMessage("checker8b10b_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
                 // The sweep takes the pattern as bytes, so the uint table is converted first.
-                file = MemoryHandler.UintArrToByteArr(PatternData.checker8b10bData);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.checker8b10bData);
             }
             catch (Exception e2)
             {
@@ -80,7 +80,7 @@ namespace ModuleDiagnostic
             {
                 // The length is passed in 32-bit words, so a 64-byte pattern gives 16. The shared
                 // token lets a cancel stop the sweep partway through.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {
@@ -168,11 +168,11 @@ namespace ModuleDiagnostic
             Result.AddMessage("five7_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
-                file = MemoryHandler.UintArrToByteArr(PatternData.five7Data);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.five7Data);
             }
             catch (Exception e2)
             {
@@ -190,7 +190,7 @@ namespace ModuleDiagnostic
             {
                 // The byte length divided by 4 gives the pattern length in 32-bit words. The
                 // shared token lets a cancel end the sweep early.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {
@@ -275,11 +275,11 @@ namespace ModuleDiagnostic
             Result.AddMessage("fivea_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
-                file = MemoryHandler.UintArrToByteArr(PatternData.fiveAData);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.fiveAData);
             }
             catch (Exception e2)
             {
@@ -296,7 +296,7 @@ namespace ModuleDiagnostic
             try
             {
                 // The pattern length is given in 32-bit words: a 32-byte pattern gives 8.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {
@@ -380,11 +380,11 @@ namespace ModuleDiagnostic
             Result.AddMessage("fivea8_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
-                file = MemoryHandler.UintArrToByteArr(PatternData.fiveA8Data);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.fiveA8Data);
             }
             catch (Exception e2)
             {
@@ -402,7 +402,7 @@ namespace ModuleDiagnostic
             {
                 // The length is in 32-bit words, so the byte count is divided by 4. A cancel
                 // through the shared token can end the sweep early.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {
@@ -487,11 +487,11 @@ namespace ModuleDiagnostic
             Result.AddMessage("justa_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
-                file = MemoryHandler.UintArrToByteArr(PatternData.justAData);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.justAData);
             }
             catch (Exception e2)
             {
@@ -508,7 +508,7 @@ namespace ModuleDiagnostic
             try
             {
                 // The length is passed in 32-bit words, which is the byte length divided by 4.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {
@@ -591,11 +591,11 @@ namespace ModuleDiagnostic
             Result.AddMessage("justfive_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
-                file = MemoryHandler.UintArrToByteArr(PatternData.justFiveData);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.justFiveData);
             }
             catch (Exception e2)
             {
@@ -613,7 +613,7 @@ namespace ModuleDiagnostic
             {
                 // The byte length divided by 4 gives the length in 32-bit words. The shared token
                 // can stop the sweep partway through.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {
@@ -699,11 +699,11 @@ namespace ModuleDiagnostic
             Result.AddMessage("justone_mem_alloc", "Successfully allocated " + (chunks * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1.073741824e+9) + " GB");
 
 
-            byte[] file;
+            byte[] patternBytes;
 
             try
             {
-                file = MemoryHandler.UintArrToByteArr(PatternData.justOneData);
+                patternBytes = MemoryHandler.UintArrToByteArr(PatternData.justOneData);
             }
             catch (Exception e2)
             {
@@ -720,7 +720,7 @@ namespace ModuleDiagnostic
             try
             {
                 // The length is given in 32-bit words: a 16-byte pattern gives 4.
-                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, file, file.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
+                successState = MemoryHandler.SweepPattern(allocatedMemoryPtr, patternBytes, patternBytes.Length / 4, GenericDiagnostic.CancelationTokenSource.Token);
             }
             catch (Exception e3)
             {

@@ -18,11 +18,11 @@ namespace ModuleDiagnostic
             int MemArray_Slots = 0;
             using (var searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemoryArray"))
             {
-                foreach (System.Management.ManagementObject share in searcher.Get())
+                foreach (System.Management.ManagementObject memoryArray in searcher.Get())
                 {
                     // Each instance overwrites the previous one, so with several memory arrays the
                     // last one's slot count is kept; with none the total stays 0.
-                    MemArray_Slots = Convert.ToInt32(share["MemoryDevices"]);
+                    MemArray_Slots = Convert.ToInt32(memoryArray["MemoryDevices"]);
                 }
             }
 
@@ -64,11 +64,11 @@ namespace ModuleDiagnostic
             Progress.Steps = 1;
             using (var searcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_BIOS"))
             {
-                foreach (System.Management.ManagementObject share in searcher.Get())
+                foreach (System.Management.ManagementObject bios in searcher.Get())
                 {
                     // BIOSVersion is a WMI string array; its entries are joined with single
                     // spaces.
-                    string DisplayNameInfo = "BIOS Version: " + string.Join(" ", (string[])share["BIOSVersion"]);
+                    string DisplayNameInfo = "BIOS Version: " + string.Join(" ", (string[])bios["BIOSVersion"]);
                     Description = "versão da BIOS.";
                     Name = "biosversion";
                     DisplayName = DisplayNameInfo;

@@ -25,7 +25,7 @@ namespace ModuleDiagnostic
 
             // Chunks covering the tested share of free RAM, rounded down. For example, 8 GiB free
             // at 90 percent in 1 MiB chunks gives 7372 chunks.
-            uint chunk_amount = (uint)(((ulong)memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE) /
+            uint chunk_amount = (uint)((memoryInfo.AvailablePhysical * (ulong)MemoryHandler.TESTED_MEMORY_PERCENTAGE) /
                                        ((ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES)));
 
             IntPtr[] alloc_addr;

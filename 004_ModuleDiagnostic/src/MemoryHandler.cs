@@ -307,17 +307,17 @@ public class MemoryHandler
     {
         byte[] newPattern = new byte[pattern.Length];
         // Buffer.BlockCopy counts bytes and both arrays are byte[], so the element size is 1.
-        int sizeOfuint = 1;
+        int elementSize = 1;
         int arrOffset = (offset * 4) % (pattern.Length);
         if (shiftDir)
         {
-            Buffer.BlockCopy(pattern, 0, newPattern, arrOffset * sizeOfuint, (pattern.Length - arrOffset) * sizeOfuint);
-            Buffer.BlockCopy(pattern, (pattern.Length - arrOffset) * sizeOfuint, newPattern, 0, arrOffset * sizeOfuint);
+            Buffer.BlockCopy(pattern, 0, newPattern, arrOffset * elementSize, (pattern.Length - arrOffset) * elementSize);
+            Buffer.BlockCopy(pattern, (pattern.Length - arrOffset) * elementSize, newPattern, 0, arrOffset * elementSize);
         }
         else
         {
-            Buffer.BlockCopy(pattern, arrOffset * sizeOfuint, newPattern, 0, (pattern.Length - arrOffset) * sizeOfuint);
-            Buffer.BlockCopy(pattern, 0, newPattern, (pattern.Length - arrOffset) * sizeOfuint, arrOffset * sizeOfuint);
+            Buffer.BlockCopy(pattern, arrOffset * elementSize, newPattern, 0, (pattern.Length - arrOffset) * elementSize);
+            Buffer.BlockCopy(pattern, 0, newPattern, (pattern.Length - arrOffset) * elementSize, arrOffset * elementSize);
         }
         return newPattern;
     }

@@ -57,18 +57,18 @@ namespace ModuleDiagnostic
         /// </summary>
         public override DiagnosticProgress GetProgress()
         {
-            int executedModules = 0;
+            int currentStep = 0;
             int totalSteps = 0;
             foreach (GenericDiagnostic module in memoryModules)
             {
                 if (Options.CheckOption(Options.Submodules, module))
                 {
-                    executedModules += module.GetProgress().CurrentStep;
+                    currentStep += module.GetProgress().CurrentStep;
                     totalSteps += module.GetProgress().Steps;
                 }
             }
 
-            Progress.CurrentStep = executedModules;
+            Progress.CurrentStep = currentStep;
             Progress.Steps = totalSteps;
 
             return Progress;

@@ -44,7 +44,7 @@ namespace ModuleDiagnostic
         /// <summary>
         /// The device buffer is 2147483648 bytes, or 2 GiB.
         /// </summary>
-        private readonly long MemoryToBeTested = (long)2147483648;
+        private readonly long MemoryToBeTested = 2147483648;
 
 
         /// <summary>
@@ -114,10 +114,10 @@ namespace ModuleDiagnostic
                 // The context property list ends with a zero entry.
                 nint[] properties = [(nint)CLEnum.ContextPlatform, platform, IntPtr.Zero];
 
-                fixed (nint* properitesPtr = properties)
+                fixed (nint* propertiesPtr = properties)
                 {
                     int err;
-                    context = cl.CreateContext(properitesPtr, 1, &device, null, null, &err);
+                    context = cl.CreateContext(propertiesPtr, 1, &device, null, null, &err);
                     if (err != 0)
                     {
                         Result.AddMessage($"Failed to create context: {err}");

@@ -26,17 +26,17 @@ namespace ModuleDiagnostic
             if (IsCancelationRequested()) return;
 
             // number of memory chunks to test, based on the tested percentage of available memory
-            uint testedBytes = (uint)((ulong)((long)memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE) / (ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
+            uint chunkAmount = (uint)((ulong)((long)memoryInfo.AvailablePhysical * MemoryHandler.TESTED_MEMORY_PERCENTAGE) / (ulong)(100L * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES));
 
             // alocate unmanaged memory using a pointer
             IntPtr[] allocatedPointers;
-            // testedBytes holds a chunk count, not bytes. Integer division drops any partial
+            // Integer division drops any partial
             // chunk: with a 50 percent share and 1,048,576-byte chunks, 8,590,000,000 available
             // bytes give 4096 chunks.
             try
             {
                 // One pointer per chunk. If this throws there is nothing to free yet.
-                allocatedPointers = MemoryHandler.AllocMemoryMarshal((uint)testedBytes);
+                allocatedPointers = MemoryHandler.AllocMemoryMarshal(chunkAmount);
             }
             catch (Exception e)
             {
@@ -47,7 +47,7 @@ namespace ModuleDiagnostic
             }
 
             // check if there is any memory that could not be allocated
-            for (uint i = 0; i < testedBytes; i++)
+            for (uint i = 0; i < chunkAmount; i++)
             {
                 // A zero pointer marks a chunk that could not be allocated; one such chunk fails
                 // the whole test.
@@ -62,7 +62,7 @@ namespace ModuleDiagnostic
             }
             // Widening to long before multiplying keeps chunks times chunk size from wrapping in
             // 32 bits; dividing by 1073741824 (2^30) reports GiB, so 4096 one-MiB chunks log 4.
-            Result.AddMessage("zero2fd_mem_alloc", $"Successfully allocated {(long)testedBytes * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1073741824.0} GB");
+            Result.AddMessage("zero2fd_mem_alloc", $"Successfully allocated {(long)chunkAmount * MemoryHandler.MEMORY_CHUNK_SIZE_BYTES / 1073741824.0} GB");
 
             // convert uint[] to byte[]
             byte[] patternBytes;
