@@ -37,9 +37,9 @@ namespace ModuleDiagnostic
         /// </summary>
         public override void Run()
         {
-            var options = Audio.GetDeviceFromName(DeviceProps.DeviceName);
+            var device = Audio.GetDeviceFromName(DeviceProps.DeviceName);
 
-            if (options == null)
+            if (device == null)
             {
                 AudioDataShare.AudioDeviceDisconnected = true;
                 return;

@@ -15,7 +15,7 @@ namespace ModuleDiagnostic
         /// <summary>
         /// Milliwatts, since the estimate divides by 1000 to get watts.
         /// </summary>
-        public int DischargeRageMedian = 0;
+        public int DischargeRateMedian = 0;
         /// <summary>
         /// Milliwatt-hours, matching the drain subtracted in the estimate.
         /// </summary>
@@ -38,9 +38,9 @@ namespace ModuleDiagnostic
         /// </summary>
         public double GetExpectedCapacityByDischargeInPercentage()
         {
-            double drainRangeInWattsPerSecond = DischargeRageMedian / 1000.0; // Watts
+            double drainRateInWatts = DischargeRateMedian / 1000.0; // Watts
 
-            var powerDrainInWattPerHour = drainRangeInWattsPerSecond * (BatteryDataShare.BatteryInfo.BatteryTestTimer.Elapsed.TotalSeconds / 3600.0);
+            var powerDrainInWattPerHour = drainRateInWatts * (BatteryDataShare.BatteryInfo.BatteryTestTimer.Elapsed.TotalSeconds / 3600.0);
             var powerDrainInMilliwattPerHour = powerDrainInWattPerHour * 1000;
 
             var remainingCapacity = CapacityRemainingAtTestStart - powerDrainInMilliwattPerHour;

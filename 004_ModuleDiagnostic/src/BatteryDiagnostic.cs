@@ -69,7 +69,7 @@ namespace ModuleDiagnostic
 
                 BatteryDataShare.ScanBatteryInfo();
                 dischargeRates.Add(properties.DischargeRate);
-                batteryInfo.DischargeRageMedian = Median(dischargeRates);
+                batteryInfo.DischargeRateMedian = Median(dischargeRates);
                 Result.AddMessage($"Discharge rate: {properties.DischargeRate} mW, remaining capacity: {properties.RemainingCapacity} mWh");
 
                 Progress.CurrentStep++;
@@ -79,7 +79,7 @@ namespace ModuleDiagnostic
 
             double expected = batteryInfo.GetExpectedCapacityByDischargeInPercentage();
             double actual = properties.CurrentCapacityInPercentageValue;
-            Result.AddMessage($"Median discharge rate: {batteryInfo.DischargeRageMedian} mW");
+            Result.AddMessage($"Median discharge rate: {batteryInfo.DischargeRateMedian} mW");
             Result.AddMessage($"Expected charge: {expected:F2}%, real charge: {actual:F2}%");
 
             if (actual < expected - AllowedChargeShortfall)

@@ -52,7 +52,7 @@ namespace ModuleDiagnostic
         {
             // This stays null unless VolumeName is a rooted path. A null value aborts with
             // DIAG_ERROR before any file is touched.
-            string? directoryPath = null!;
+            string? directoryPath = null;
 
             Result.Start(LogFile);
 
@@ -265,7 +265,7 @@ namespace ModuleDiagnostic
             double time, rate;
             try
             {
-                byte[]? buffer = new byte[blockSize];
+                byte[] buffer = new byte[blockSize];
                 // This tiles the pattern across the block. With 4096 and 18, the final copy is cut
                 // to 4096 − 4086 = 10 bytes.
                 for (int i = 0; i < blockSize; i += pattern.Length)
@@ -275,9 +275,9 @@ namespace ModuleDiagnostic
 
                 // OpenOrCreate does not truncate. Writing 262,144 blocks from position 0 leaves
                 // the file at exactly FileSize.
-                using (FileStream? fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
-                    Stopwatch? stopwatch = new Stopwatch();
+                    Stopwatch stopwatch = new Stopwatch();
                     stopwatch.Start();
 
                     for (long i = 0; i < fileSize; i += blockSize)
@@ -309,20 +309,20 @@ namespace ModuleDiagnostic
             {
                 // The expected block is rebuilt with the same tiling as the writer, so every block
                 // read must equal it byte for byte.
-                byte[]? buffer = new byte[blockSize];
+                byte[] buffer = new byte[blockSize];
                 for (int i = 0; i < blockSize; i += pattern.Length)
                 {
                     Array.Copy(pattern, 0, buffer, i, Math.Min(pattern.Length, blockSize - i));
                 }
 
-                using (FileStream? fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
-                    Stopwatch? stopwatch = new Stopwatch();
+                    Stopwatch stopwatch = new Stopwatch();
                     stopwatch.Start();
 
                     for (long i = 0; i < fileSize; i += blockSize)
                     {
-                        byte[]? readBuffer = new byte[blockSize];
+                        byte[] readBuffer = new byte[blockSize];
                         // The count returned by Read is not used. Bytes left unfilled stay zero
                         // and so count as a mismatch.
                         fs.Read(readBuffer, 0, readBuffer.Length);

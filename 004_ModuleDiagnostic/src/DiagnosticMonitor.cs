@@ -133,7 +133,7 @@ namespace ModuleDiagnostic
                 Debug.WriteLine("Exception running EnableRunSelectedDiagnosticsButton(): " + ex.ToString());
             }
         }
-        private void PopulateAditionalData()
+        private void PopulateAdditionalData()
         {
             foreach (var module in DiagnosticModules)
             {
@@ -144,7 +144,7 @@ namespace ModuleDiagnostic
                     var moboModule = module as Motherboard;
                     if (moboModule != null && Worker != null)
                     {
-                        moboModule.SetDiagnosticAditionalData(Worker.DiagnosticFinishedList, DiagnosticModules.Count);
+                        moboModule.SetDiagnosticAdditionalData(Worker.DiagnosticFinishedList, DiagnosticModules.Count);
                     }
                 }
             }
@@ -254,7 +254,7 @@ namespace ModuleDiagnostic
             // Background thread so that a running diagnostic does not keep the process alive on
             // exit.
             WorkerThread.IsBackground = true;
-            WorkerThread.Start(runList != null ? runList : null);
+            WorkerThread.Start(runList);
             IsJobStarted = true;
         }
 
@@ -296,10 +296,10 @@ namespace ModuleDiagnostic
             // Returns "<logTimestamp>?<logFolder>", for example "A?B". The caller splits on '?',
             // so neither part may contain one.
             LogContext context = LogContext.Instance;
-            string dirFolder = context.logTimestamp.ToString();
+            string timestamp = context.logTimestamp.ToString();
             string logFolder = context.logFolder.ToString();
 
-            return dirFolder + "?" + logFolder;
+            return timestamp + "?" + logFolder;
         }
         /// <summary>
         /// Set the handler used by the run buttons of the diagnostics.
@@ -478,7 +478,7 @@ namespace ModuleDiagnostic
             DiagnosticModules = Worker.DetectDevices();
             DeleteLoadAnimation();
 
-            PopulateAditionalData();
+            PopulateAdditionalData();
             PrepareUIExpanders();
 
             // UI events
@@ -549,13 +549,13 @@ namespace ModuleDiagnostic
                     var hour = lastExecution.ToString("HH");
                     var minute = lastExecution.ToString("mm");
                     var date = lastExecution.ToString("dd/MM/yyyy");
-                    var timelog = LogContext.Instance.logFolder;
+                    var logFolder = LogContext.Instance.logFolder;
                     View.DiagnosticsReportTextBlockLastExecution.Inlines.Clear();
                     View.DiagnosticsReportTextBlockLastExecution.Inlines.Add(new Run($"Última execução do diagnóstico em {date}, às {hour}h{minute}min. "));
 
                     // new Uri throws for a relative or empty path, and the catch below then skips
                     // the link and the container update.
-                    Uri targetUri = new Uri(timelog);
+                    Uri targetUri = new Uri(logFolder);
                     Hyperlink hyperLink = new Hyperlink(new Run("Acessar Relatório"));
 
                     hyperLink.NavigateUri = targetUri;

@@ -98,9 +98,9 @@ namespace ModuleDiagnostic
         public override string GetModuleId()
         {
             // For example, Name "Ventilador" with Fan 2 gives "ventilador-drive2".
-            string drivePrefix = Name?.ToLower() ?? "unknown";
-            uint? driveNumber = fanDeviceInfo?.Fan;
-            string finalName = $"{drivePrefix}-drive{driveNumber}";
+            string name = Name?.ToLower() ?? "unknown";
+            uint? fanNumber = fanDeviceInfo?.Fan;
+            string finalName = $"{name}-drive{fanNumber}";
             return finalName;
         }
     

@@ -6,22 +6,22 @@ namespace ModuleDiagnostic
 {
     /// <summary>
     /// Motherboard summary made of BIOS version and memory slot submodules. A health status
-    /// submodule is added later through SetDiagnosticAditionalData.
+    /// submodule is added later through SetDiagnosticAdditionalData.
     /// </summary>
     public class Motherboard : GenericDiagnostic
     {
         private readonly List<GenericDiagnostic> motherboardModules = new List<GenericDiagnostic>();
         private List<GenericDiagnostic> DiagnosticFinishedList { get; set; } = new List<GenericDiagnostic>();
 
-        public Motherboard(MotherboardDeviceInfo MotherboardInfo)
+        public Motherboard(MotherboardDeviceInfo motherboardInfo)
         {
-            string manufacturer = MotherboardInfo.Manufacturer;
-            string Product = MotherboardInfo.Product;
-            string SerialNumber = MotherboardInfo.SerialNumber;
+            string manufacturer = motherboardInfo.Manufacturer;
+            string product = motherboardInfo.Product;
+            string serialNumber = motherboardInfo.SerialNumber;
 
             Name = "Placa-mãe";
             Description = "Exibe uma visão geral do estado da placa-mãe.";
-            DisplayName = $"{manufacturer} {Product} {SerialNumber}";
+            DisplayName = $"{manufacturer} {product} {serialNumber}";
 
             LogFile = new DiagnosticLog(GetModuleId());
 
@@ -36,7 +36,7 @@ namespace ModuleDiagnostic
         /// Each call appends another HealthStatus module. It must be called before Run for the
         /// module to be included.
         /// </summary>
-        public void SetDiagnosticAditionalData(List<GenericDiagnostic> diagnosticFinishedList, int totalDiagnostics)
+        public void SetDiagnosticAdditionalData(List<GenericDiagnostic> diagnosticFinishedList, int totalDiagnostics)
         {
             DiagnosticFinishedList = diagnosticFinishedList;
             AddModule(new HealthStatus(DiagnosticFinishedList, totalDiagnostics));
@@ -64,10 +64,7 @@ namespace ModuleDiagnostic
         {
             // The ID is only the lowercased Name, "placa-mãe". Unlike the network modules, it gets
             // no file name sanitising.
-            string rawName = Name?.ToLower() ?? "unknown";
-            string sanitizedName = rawName ?? "";
-
-            return sanitizedName;
+            return Name?.ToLower() ?? "unknown";
         }
 
         public override DiagnosticProgress GetProgress()

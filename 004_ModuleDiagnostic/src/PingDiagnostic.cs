@@ -49,9 +49,9 @@ namespace ModuleDiagnostic
 
             try
             {
-                var pingGateWayIPv4 = Network.GetIPv4GatewayAddress(networkInfo.Name);
+                var gatewayAddress = Network.GetIPv4GatewayAddress(networkInfo.Name);
                 // Only a valid, non-null gateway is pinged; otherwise the run ends as a warning.
-                if (Network.IsValidIPv4Address(pingGateWayIPv4) && pingGateWayIPv4 != null)
+                if (Network.IsValidIPv4Address(gatewayAddress) && gatewayAddress != null)
                 {
                     using (Ping ping = new Ping())
                     {
@@ -70,7 +70,7 @@ namespace ModuleDiagnostic
                                 return;
                             }
                             // 32-byte zero-filled payload.
-                            PingReply reply = ping.Send(pingGateWayIPv4, TIMEOUT, new byte[32], options);
+                            PingReply reply = ping.Send(gatewayAddress, TIMEOUT, new byte[32], options);
 
                             if (reply.Status == IPStatus.Success)
                             {

@@ -19,7 +19,7 @@ namespace ModuleDiagnostic
         /// <summary>
         /// Five reads taken one second apart.
         /// </summary>
-        private const int RSSI_ITERACTIONS = 5;
+        private const int RSSI_ITERATIONS = 5;
 
         /// <summary>
         /// The grading loop takes the first threshold the average reaches, so keys must stay in
@@ -103,7 +103,7 @@ namespace ModuleDiagnostic
                     return;
                 }
 
-                int averageRssi = 0;
+                int totalRssi = 0;
                 // If location consent is not Allow, it is switched to Allow for the reads and back
                 // afterwards. A missing value counts as not allowed and is written back as Deny.
                 bool perm = GetLocationPermissionStatus();
@@ -113,7 +113,7 @@ namespace ModuleDiagnostic
                     SetLocationPermissionStatus(!perm);
                 }
 
-                for (int i = 0; i < RSSI_ITERACTIONS; i++)
+                for (int i = 0; i < RSSI_ITERATIONS; i++)
                 {
                     if (stop)
                     {
@@ -134,7 +134,7 @@ namespace ModuleDiagnostic
                     if (rssiValue != -1)
                     {
                         Result.AddMessage($"RSSI value for iteration {i + 1}: {rssiValue} %");
-                        averageRssi += rssiValue;
+                        totalRssi += rssiValue;
                         // The pause follows successful reads only.
                         Thread.Sleep(1000);
                     }
@@ -154,7 +154,7 @@ namespace ModuleDiagnostic
                 {
                     // Integer average over all five reads: 80, 82, 79, 81 and 83 sum to 405 and
                     // give 81, which grades GOOD.
-                    int avgRssi = averageRssi / RSSI_ITERACTIONS;
+                    int avgRssi = totalRssi / RSSI_ITERATIONS;
                     Result.AddMessage($"Average RSSI value: {avgRssi} %");
 
                     foreach (var level in signalQualityLevels)
@@ -231,10 +231,9 @@ namespace ModuleDiagnostic
                 if (!string.IsNullOrWhiteSpace(error))
                     Result.AddMessage(error);
 
-                string input = output;
                 // Takes the first "colon, digits, percent" match in the output, e.g. "Signal :
                 // 87%" gives 87.
-                Match match = NetworkRssidRegex().Match(input);
+                Match match = NetworkRssiRegex().Match(output);
                 var rssi = match.Success ? int.Parse(match.Groups[1].Value) : -1;
 
                 return rssi;
@@ -289,7 +288,7 @@ namespace ModuleDiagnostic
         }
 
         [GeneratedRegex(@"\s*:\s*(\d+)%\s*")]
-        private static partial Regex NetworkRssidRegex();
+        private static partial Regex NetworkRssiRegex();
 
         /// <summary>
         /// Matches lines such as "Value : Allow" in Get-ItemProperty output.

@@ -86,7 +86,7 @@ namespace ModuleDiagnostic
         /// <returns>A list of log entries.</returns>
         public override List<string> GetLogs()
         {
-            List<string>? logs = new List<string>();
+            List<string> logs = new List<string>();
             foreach (GenericDiagnostic subModule in wiredModules.Where(module => Options.CheckOption(Options.Submodules, module)))
             {
                 logs.AddRange(subModule.GetLogs());

@@ -24,7 +24,7 @@ namespace ModuleDiagnostic
             WirelessInfo = wirelessInfo;
             DisplayName = wirelessInfo.DisplayName;
 
-            System.Net.IPAddress? GateWayAdress = Network.GetIPv4GatewayAddress(wirelessInfo.Name);
+            System.Net.IPAddress? gatewayAddress = Network.GetIPv4GatewayAddress(wirelessInfo.Name);
             // The log file must exist before AddModule runs, because each submodule receives this
             // same instance. GetModuleId reads WirelessInfo, so WirelessInfo is assigned first.
             LogFile = new DiagnosticLog(GetModuleId());
@@ -92,7 +92,7 @@ namespace ModuleDiagnostic
         /// <returns>A list of log entries.</returns>
         public override List<string> GetLogs()
         {
-            List<string>? logs = new List<string>();
+            List<string> logs = new List<string>();
             foreach (GenericDiagnostic subModule in wirelessModules.Where(module => Options.CheckOption(Options.Submodules, module)))
             {
                 logs.AddRange(subModule.GetLogs());
