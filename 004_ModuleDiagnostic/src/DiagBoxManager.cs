@@ -387,7 +387,7 @@ namespace ModuleDiagnostic
                                             batteryModule.GetResult().GetFailLogs()));
 
                         // Faz uma cópia da referencia da instância do sub módulo de bateria
-                        FinishedSubModulesList.Add((GenericDiagnostic)batteryModule);
+                        FinishedSubModulesList.Add(batteryModule);
 
                         // Faz uma cópia da referencia do nome da instância do sub módulo de bateria
                         FinishedSubModulesListName.Add(batteryModule.GetName());
@@ -416,7 +416,7 @@ namespace ModuleDiagnostic
             // e verifica se os resultados do sub módulo já foi capturados ou não
             if (audioModule.GetResult().GetResultCode() !=
                 DiagnosticResult.ResultCodes.DIAG_UNKNOWN &&
-                !FinishedSubModulesList.Contains((GenericDiagnostic)audioModule))
+                !FinishedSubModulesList.Contains(audioModule))
             {
                 // Obtém o resultado do UI para este sub módulo de diagnóstico de audio
                 DiagnosticResult.ResultCodes result = audioModule.GetResult().GetResultCode();
@@ -428,14 +428,14 @@ namespace ModuleDiagnostic
                                    audioModule.GetResult().GetFailLogs()));
 
                 // Atribui o módulo na lista de sub UIs de diagnóstico concluidos
-                FinishedSubModulesList.Add((GenericDiagnostic)audioModule);
+                FinishedSubModulesList.Add(audioModule);
 
                 // Atribui o nome do módulo na lista de sub UIs de diagnóstico concluidos
                 FinishedSubModulesListName.Add(audioModule.GetName());
             }
 
             // Checa se o módulo back end ainda não foi concluido e está executando
-            if (!(FinishedSubModulesList.Contains((GenericDiagnostic)audioModule)) &&
+            if (!(FinishedSubModulesList.Contains(audioModule)) &&
                 audioModule.GetIsRunning())
             {
                 // Quando o atual passo é o Prepara-se Para Ouvir o Som
@@ -558,7 +558,7 @@ namespace ModuleDiagnostic
             // e verifica se os resultados do sub módulo já foi capturados ou não
             if (audioModule.GetResult().GetResultCode() !=
                 DiagnosticResult.ResultCodes.DIAG_UNKNOWN &&
-                !FinishedSubModulesList.Contains((GenericDiagnostic)audioModule))
+                !FinishedSubModulesList.Contains(audioModule))
             {
                 // Obtém o resultado do UI para este sub módulo de diagnóstico de audio
                 DiagnosticResult.ResultCodes result = audioModule.GetResult().GetResultCode();
@@ -570,14 +570,14 @@ namespace ModuleDiagnostic
                                    audioModule.GetResult().GetFailLogs()));
 
                 // Atribui o módulo na lista de sub UIs de diagnóstico concluidos
-                FinishedSubModulesList.Add((GenericDiagnostic)audioModule);
+                FinishedSubModulesList.Add(audioModule);
 
                 // Atribui o nome do módulo na lista de sub UIs de diagnóstico concluidos
                 FinishedSubModulesListName.Add(audioModule.GetName());
             }
 
             // Checa se o módulo back end ainda não foi concluido e está executando
-            if (!(FinishedSubModulesList.Contains((GenericDiagnostic)audioModule)) &&
+            if (!(FinishedSubModulesList.Contains(audioModule)) &&
                 audioModule.GetIsRunning())
             {
                 // Quando o atual passo é o Prepara-se Para Gravar

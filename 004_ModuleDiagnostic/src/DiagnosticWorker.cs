@@ -37,7 +37,7 @@ namespace ModuleDiagnostic
         public List<GenericDiagnostic> DetectDevices()
         {
             var hardwareDetection = new HardwareDetection();
-            DiagnosticList = hardwareDetection.BuildDiagnosticList(); ;
+            DiagnosticList = hardwareDetection.BuildDiagnosticList();
             return DiagnosticList;
         }
 

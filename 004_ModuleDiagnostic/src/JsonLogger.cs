@@ -16,10 +16,10 @@ public class JsonLogger
         this.RootJson.Modules = new List<ModuleEntry>();
     }
 
-    public void AddModules(List<ModuleEntry> entry)
+    public void AddModules(List<ModuleEntry> entries)
     {
         List<ModuleEntry> missingModules = new List<ModuleEntry>();
-        foreach (var module in entry)
+        foreach (var module in entries)
         {
             // Contains uses struct value equality over all four properties, so the same module
             // with a different Result counts as new. Duplicates inside the incoming list are each
