@@ -15,8 +15,8 @@ internal class AttributeAssembly : CustomAttributeAssembly
 {
     #region Construtor da classe
 
-    public AttributeAssembly(string value1, string value2, string value3, string value4, string value5, string value6, string value7)
-        : base(value1, value2, value3, value4, value5, value6, value7)
+    public AttributeAssembly(string defaultPageView, string namespaceProject, string moduleClassName, string signature, string menuName, string menuIconName, string menuRegion)
+        : base(defaultPageView, namespaceProject, moduleClassName, signature, menuName, menuIconName, menuRegion)
     {
     }
 

@@ -224,9 +224,9 @@ namespace ModuleSettings.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Porta do servidor proxy.
         /// </summary>
-        public static string ProxyIpDoor {
+        public static string ProxyIpPort {
             get {
-                return ResourceManager.GetString("ProxyIpDoor", resourceCulture);
+                return ResourceManager.GetString("ProxyIpPort", resourceCulture);
             }
         }
         

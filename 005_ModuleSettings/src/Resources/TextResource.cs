@@ -76,7 +76,7 @@ internal static class TextResource
 
     public static string InsertHere => Text.InsertHere;
 
-    public static string ProxyIpDoor => Text.ProxyIpDoor;
+    public static string ProxyIpPort => Text.ProxyIpPort;
 
     public static string Save => Text.Save;
 

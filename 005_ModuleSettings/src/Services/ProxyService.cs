@@ -88,7 +88,7 @@ internal static class ProxyService
         if (string.IsNullOrEmpty(host.TrimIfNotNull()) ||
             string.IsNullOrEmpty(port.TrimIfNotNull()) ||
             toggleProxy == Text.No ||
-            port == "0")
+            port == TextResource.StringZero)
         {
             // Blank host, blank port, switch No, or port exactly "0" clears the proxy. A port of
             // "00" or " 0" is not caught by this check.

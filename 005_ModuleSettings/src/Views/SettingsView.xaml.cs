@@ -39,12 +39,12 @@ internal partial class SettingsView : Page, INavigationViewModel, IDestructible,
         {
             // UseShellExecute must be true on .NET to open a URL in the default browser; without
             // it, Process.Start tries to run the URL as a file.
-            var p = new ProcessStartInfo(e.Uri.AbsoluteUri)
+            var startInfo = new ProcessStartInfo(e.Uri.AbsoluteUri)
             {
                 UseShellExecute = true
             };
 
-            Process.Start(p);
+            Process.Start(startInfo);
 
             // Marked handled only when the browser started. Failures are logged and not rethrown,
             // so the page stays open.
@@ -207,10 +207,9 @@ internal partial class SettingsView : Page, INavigationViewModel, IDestructible,
 
             //estado false ou campo vazio desativa os campos
             //estado true ou campos preenchidos ativa os campos
-            const string falseValue = TextResource.StringFalse;
             // The switch is turned on only when stored ActiveProxy is not "false" and both host
             // and port are present.
-            if (toggle == falseValue ||
+            if (toggle == TextResource.StringFalse ||
                 string.IsNullOrEmpty(HostField.Text.TrimIfNotNull()) ||
                 string.IsNullOrEmpty(PortField.Text.TrimIfNotNull()))
             {
