@@ -51,13 +51,13 @@ namespace UIResourcesShared.Controls
 
         public static readonly DependencyProperty MessageProperty =
             DependencyProperty.Register("InfoBarHyperlinkMessageProperty",
-                typeof(string), typeof(DormevanInfoBar), new PropertyMetadata(null));
+                typeof(string), typeof(InfoBarHyperlink), new PropertyMetadata(null));
         public static readonly DependencyProperty HyperlinkProperty =
             DependencyProperty.Register("InfoBarHyperlinkHyperlinkProperty",
-                typeof(string), typeof(DormevanInfoBar), new PropertyMetadata(null));
+                typeof(string), typeof(InfoBarHyperlink), new PropertyMetadata(null));
         public static readonly DependencyProperty TitleProperty =
             DependencyProperty.Register("InfoBarHyperlinkTitleProperty",
-                typeof(string), typeof(DormevanInfoBar), new PropertyMetadata(null));
+                typeof(string), typeof(InfoBarHyperlink), new PropertyMetadata(null));
 
         public InfoBarHyperlink()
         {
@@ -84,11 +84,11 @@ namespace UIResourcesShared.Controls
         /// </summary>
         private void SetImageIcon()
         {
-            var bgcolor = (SolidColorBrush)FindResource("SolidColorSkyBlue");
+            var background = (SolidColorBrush)FindResource("SolidColorSkyBlue");
             var informationImage = new BitmapImage(new Uri("pack://application:,,,/UIResourcesShared;Component/Assets/InfoBarIcons/Information.png"));
 
             Badge.Source = informationImage;
-            MainDockPanel.Background = bgcolor;
+            MainDockPanel.Background = background;
         }
 
         private void Timer_Tick(object sender, EventArgs e)
@@ -108,9 +108,9 @@ namespace UIResourcesShared.Controls
             {
                 // Relative or malformed link text throws here and is caught below, so nothing is
                 // opened.
-                var getUri = new Uri(HyperlinkTextBlock.Text);
+                var uri = new Uri(HyperlinkTextBlock.Text);
                 // UseShellExecute must be true for a URL to open in the default browser on .NET 8.
-                Process.Start(new ProcessStartInfo(getUri.AbsoluteUri) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
                 // The click is marked handled only when the link opened.
                 e.Handled = true;
             }
