@@ -40,10 +40,10 @@ public static partial class ExceptionExtensions
 
     private static List<string> GetUserStackTraceLines(string fullStackTrace)
     {
-        var regex = MyRegex();
+        var regex = SourceLocatedFrameRegex();
         return GetStackTraceLines(fullStackTrace).Where(stackTraceLine => regex.IsMatch(stackTraceLine)).ToList();
     }
 
     [GeneratedRegex("([^\\)]*\\)) in (.*):line (\\d)*$")]
-    private static partial Regex MyRegex();
+    private static partial Regex SourceLocatedFrameRegex();
 }

@@ -13,9 +13,9 @@ public class GeneralLogger
     {
         if (IsWriteLog)
         {
-            var dt = DateTime.Now;
+            var dateTime = DateTime.Now;
             // Each day gets its own file, and the month and day are not zero-padded.
-            await File.AppendAllTextAsync($"{FolderPath}\\_{AppName}_{dt.Year}-{dt.Month}-{dt.Day}.log", $"{dt} - {info} {Environment.NewLine}");
+            await File.AppendAllTextAsync($"{FolderPath}\\_{AppName}_{dateTime.Year}-{dateTime.Month}-{dateTime.Day}.log", $"{dateTime} - {info} {Environment.NewLine}");
         }
     }
 

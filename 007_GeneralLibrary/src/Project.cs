@@ -19,6 +19,6 @@ public static class Project
     {
         // For example, "Logs" gives LocalApplicationData\ControlCenterSollelor\Logs; the folder is
         // not created here.
-        return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ApplicationProcessesName), folderName);
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ApplicationProcessesName, folderName);
     }
 }
