@@ -1,3 +1,4 @@
+using ControlCenterSollelor.Constants;
 using InfrastructureShared.Exceptions;
 
 namespace ControlCenterSollelor.Exceptions;
@@ -9,7 +10,7 @@ internal class ModuleSignatureException : CustomException
 {
     public ModuleSignatureException()
     {
-        ErrorCode = 3000;
+        ErrorCode = ErrorCodeException.ModuleSignatureException;
         ErrorMessage = "signature not found.";
     }
 }
@@ -18,7 +19,7 @@ internal class PrismModuleNameException : CustomException
 {
     public PrismModuleNameException()
     {
-        ErrorCode = 3001;
+        ErrorCode = ErrorCodeException.PrismModuleNameException;
         ErrorMessage = "prism module name not the same.";
     }
 }
@@ -27,7 +28,7 @@ internal class PrismModuleClassException : CustomException
 {
     public PrismModuleClassException()
     {
-        ErrorCode = 3002;
+        ErrorCode = ErrorCodeException.PrismModuleClassException;
         ErrorMessage = "prism module class not the same a settings.";
     }
 }

@@ -25,8 +25,7 @@ class JobAutoUpdate : IJob
     {
         try
         {
-            string pathParenteDirectory = GetParentPath();
-            string exePath = Path.Combine(pathParenteDirectory, "ControlUpdate.exe");
+            string exePath = Path.Combine(GetParentPath(), "ControlUpdate.exe");
             ControlLogger.GetInstance().WriteLog($"start ControlUpdate job || Path: {exePath}", false);
 
             ProcessStartInfo startInfo = new ProcessStartInfo

@@ -53,7 +53,7 @@ class JobDataAnalysis : IJob
         catch (Exception e)
         {
             // Errors are logged and swallowed, so Quartz always sees the run as successful.
-            ControlLogger.GetInstance().WriteLog($"#######" + " - JobDataAnalysis.Execute Exception: " + e.Message, false);
+            ControlLogger.GetInstance().WriteLog("####### - JobDataAnalysis.Execute Exception: " + e.Message, false);
             ControlLogger.GetInstance().WriteLog(e.ToLogString(Environment.StackTrace), false);
         }
 

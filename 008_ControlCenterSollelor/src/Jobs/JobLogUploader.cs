@@ -25,8 +25,7 @@ class JobLogUploader : IJob
     {
         try
         {
-            string pathParenteDirectory = GetParentPath();
-            string exePath = Path.Combine(pathParenteDirectory, "DiagnosticUploader.exe");
+            string exePath = Path.Combine(GetParentPath(), "DiagnosticUploader.exe");
             ControlLogger.GetInstance().WriteLog($"start DiagnosticUploader job || Path: {exePath}", false);
 
             ProcessStartInfo startInfo = new ProcessStartInfo

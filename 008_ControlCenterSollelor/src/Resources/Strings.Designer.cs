@@ -59,9 +59,9 @@ namespace ControlCenterSollelor.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Close.
         /// </summary>
-        internal static string SystemTryButtonClose {
+        internal static string SystemTrayButtonClose {
             get {
-                return ResourceManager.GetString("SystemTryButtonClose", resourceCulture);
+                return ResourceManager.GetString("SystemTrayButtonClose", resourceCulture);
             }
         }
     }

@@ -7,7 +7,7 @@ internal static class TextResource
     /// <summary>
     /// Returns null if the resource key is missing.
     /// </summary>
-    public static string SystemTryButtonClose => Strings.SystemTryButtonClose;
+    public static string SystemTrayButtonClose => Strings.SystemTrayButtonClose;
     /// <summary>
     /// AppName comes from a shared constant, not the resource file, so it is not localized.
     /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ControlCenterSollelor.Constants;
 using ControlCenterSollelor.Controls;
 using Prism.Events;
 using InfrastructureShared.Constants;
@@ -56,16 +57,16 @@ internal static class WindowsNotificationService
         // Signatures not listed here fall through to the test event rather than being dropped.
         switch (signature)
         {
-            case "cc1bbeca-f62b-45b1-b817-a9a96967cfc1":
+            case ModuleSignatures.UuidModuleDriverUp:
                 eventAggregator.GetEvent<WindowsNotificationDriverUpEvent>().Publish(param);
                 break;
-            case "c120f80f-6a9e-4e3c-83af-40f9835d8bf1":
+            case ModuleSignatures.UuidModuleAgent:
                 eventAggregator.GetEvent<WindowsNotificationAgentEvent>().Publish(param);
                 break;
-            case "82992d45-a6ed-4f2f-9d17-641787dfd0f4":
+            case ModuleSignatures.UuidModuleDiagnostic:
                 eventAggregator.GetEvent<WindowsNotificationModuleDiagnostic>().Publish(param);
                 break;
-            case "281e4e46-9931-46c5-8365-3a042f345f40":
+            case ModuleSignatures.UuidModuleEnergyManagement:
                 eventAggregator.GetEvent<WindowsNotificationModuleEnergyManagement>().Publish(param);
                 break;
             default:

@@ -42,7 +42,7 @@ internal partial class MainWindow : FluentWindow
     private const int TimeSendEventWindowsNotification = 1000;
     private const int TimeChangeTopmostValue = 1000;
     private const string PrimaryButtonSelected = "primaryButtonSelected";
-    private int _showButtonSendDiagnostics;
+    private int _rightClickCount;
     private const string PrismModuleHomeName = "PrismModuleHome";
 
     private IRegionManager RegionManager { get; }
@@ -237,9 +237,7 @@ internal partial class MainWindow : FluentWindow
 
     private void AddCustomModules()
     {
-        var listModuleInfo = MainService.GetCustomModules();
-        
-        foreach (var moduleInfo in listModuleInfo)
+        foreach (var moduleInfo in MainService.GetCustomModules())
         {
             var menuIcon = MainService.GetMenuIcon(moduleInfo);
             AddMenuItem(moduleInfo, menuIcon);
@@ -262,7 +260,7 @@ internal partial class MainWindow : FluentWindow
         if (!string.IsNullOrEmpty(moduleInfo.ModuleClassName))
         {
             button.Click += NavigateToView;
-            button.MouseRightButtonDown += EMouseRightButtonDown;
+            button.MouseRightButtonDown += MenuButton_OnMouseRightButtonDown;
                 
             // Only the Home button starts checked.
             button.Loaded += (_, _) =>
@@ -305,9 +303,7 @@ internal partial class MainWindow : FluentWindow
     {
         if (sender is not System.Windows.Controls.Primitives.ToggleButton toggleButton) return;
 
-        var name = toggleButton.Name;
-
-        var moduleInfo = _assemblyModuleInfo!.GetModuleInfo(name);
+        var moduleInfo = _assemblyModuleInfo!.GetModuleInfo(toggleButton.Name);
 
         SetIconMenu(moduleInfo.ModuleClassName);
 
@@ -373,11 +369,11 @@ internal partial class MainWindow : FluentWindow
     /// The counter is shared by all module buttons and never resets. Right-clicks one to four do
     /// nothing; the fifth and later ones show the diagnostics button.
     /// </summary>
-    private void EMouseRightButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void MenuButton_OnMouseRightButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
-        _showButtonSendDiagnostics++;
+        _rightClickCount++;
 
-        if (_showButtonSendDiagnostics > 4)
+        if (_rightClickCount > 4)
         {
             ButtonSendDiagnostics.Visibility = Visibility.Visible;
         }
