@@ -1,8 +1,7 @@
 namespace PluginModules.Constants;
 
 /// <summary>
-/// The exception classes set these numbers as literals, so a change here does not reach them. 4008
-/// covers both registry errors.
+/// The error codes of the plugin exceptions. 4008 covers both registry errors.
 /// </summary>
 public static class ErrorCodeException
 {

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class AppNameNotFoundException : CustomException
     /// </summary>
     public AppNameNotFoundException() : base()
     {
-        ErrorCode = 4000;
+        ErrorCode = ErrorCodeException.AppNameNotFoundCode;
         ErrorMessage = "app name is null or empty.";
     }
 }

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class ButtonTextNotFoundException : CustomException
     /// </summary>
     public ButtonTextNotFoundException() : base()
     {
-        ErrorCode = 4006;
+        ErrorCode = ErrorCodeException.ButtonTextNotFoundCode;
         ErrorMessage = "button text is null or empty.";
     }
 }

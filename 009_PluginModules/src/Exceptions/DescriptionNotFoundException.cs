@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class DescriptionNotFoundException : CustomException
     /// </summary>
     public DescriptionNotFoundException() : base()
     {
-        ErrorCode = 4005;
+        ErrorCode = ErrorCodeException.DescriptionNotFoundCode;
         ErrorMessage = "description is null or empty.";
     }
 }

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class MaxLengthExceededException : CustomException
     /// </summary>
     public MaxLengthExceededException(string field, int maxLength) : base()
     {
-        ErrorCode = 4007;
+        ErrorCode = ErrorCodeException.MaxLengthExceededCode;
         ErrorMessage = $"Maximum length exceeded for parameter '{field}'. Maximum is {maxLength}";
     }
 }

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class MessageNotFoundException : CustomException
     /// </summary>
     public MessageNotFoundException() : base()
     {
-        ErrorCode = 4002;
+        ErrorCode = ErrorCodeException.MessageNotFoundCode;
         ErrorMessage = "message is null or empty.";
     }
 }

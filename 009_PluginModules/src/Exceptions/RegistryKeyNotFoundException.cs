@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class RegistryKeyNotFoundException : CustomException
     /// </summary>
     public RegistryKeyNotFoundException() : base()
     {
-        ErrorCode = 4008;
+        ErrorCode = ErrorCodeException.KeyNotFoundCode;
         ErrorMessage = "register key is null or empty.";
     }
 }

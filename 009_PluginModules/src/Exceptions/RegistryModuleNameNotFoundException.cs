@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class RegistryModuleNameNotFoundException : CustomException
     /// </summary>
     public RegistryModuleNameNotFoundException() : base()
     {
-        ErrorCode = 4008;
+        ErrorCode = ErrorCodeException.KeyNotFoundCode;
         ErrorMessage = "register module name is null or empty.";
     }
 }

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class SeverityNotFoundException : CustomException
     /// </summary>
     public SeverityNotFoundException() : base()
     {
-        ErrorCode = 4001;
+        ErrorCode = ErrorCodeException.SeverityNotFoundCode;
         ErrorMessage = "severity is null or empty.";
     }
 }

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class SignatureNotFoundException : CustomException
     /// </summary>
     public SignatureNotFoundException() : base()
     {
-        ErrorCode = 4003;
+        ErrorCode = ErrorCodeException.SignatureNotFoundCode;
         ErrorMessage = "signature is null or empty.";
     }
 }

@@ -1,4 +1,5 @@
 using InfrastructureShared.Exceptions;
+using PluginModules.Constants;
 
 namespace PluginModules.Exceptions;
 
@@ -9,7 +10,7 @@ public class TitleNotFoundException : CustomException
     /// </summary>
     public TitleNotFoundException() : base()
     {
-        ErrorCode = 4004;
+        ErrorCode = ErrorCodeException.TitleNotFoundCode;
         ErrorMessage = "title is null or empty.";
     }
 }

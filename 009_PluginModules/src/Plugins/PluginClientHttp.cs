@@ -22,25 +22,25 @@ public class PluginClientHttp : IPluginClientHttp
 
     private static HttpClientHandler GetClientHandler()
     {
-        var client = new HttpClientHandler();
+        var handler = new HttpClientHandler();
 
         if (ProxyService.ProxyIsSetUp())
         {
-            client = SetProxyToHandler(client);
+            handler = SetProxyToHandler(handler);
         }
 
-        return client;
+        return handler;
     }
 
     private static HttpClientHandler SetProxyToHandler(HttpClientHandler handler)
     {
         // Throws if the proxy is active but the host or port is blank. new Uri also throws on a
         // malformed address.
-        var proxyConn = ProxyService.ProxyGetSettingsUrl();
+        var proxyUrl = ProxyService.ProxyGetSettingsUrl();
 
         handler.Proxy = new WebProxy
         {
-            Address = new Uri(proxyConn),
+            Address = new Uri(proxyUrl),
             BypassProxyOnLocal = false,
             UseDefaultCredentials = false
         };

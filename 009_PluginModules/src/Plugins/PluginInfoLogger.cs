@@ -22,8 +22,8 @@ public class PluginInfoLogger : IPluginInfoLogger
                    @"\ControlCenterSollelor\" + signature;
         // CreateDirectory does nothing when the folder already exists.
         Directory.CreateDirectory(path);
-        var file = DateTime.Now;
-        return path + @"\" + file.Year + "-" + file.Month + "-" + file.Day + ".log";
+        var now = DateTime.Now;
+        return path + @"\" + now.Year + "-" + now.Month + "-" + now.Day + ".log";
     }
 
     public void WriteLog(string signature, string appName, string customCode, EnumPluginInfoSeverity severity,
