@@ -11,8 +11,8 @@ namespace ModuleEnergyManagement;
 /// <summary>
 /// Adds nothing and passes all seven values unchanged to CustomAttributeAssembly.
 /// </summary>
-public class AttributeAssembly(string value1, string value2, string value3, string value4, string value5, string value6, string value7) :
-    CustomAttributeAssembly(value1, value2, value3, value4, value5, value6, value7)
+public class AttributeAssembly(string defaultPageView, string namespaceProject, string moduleClassName, string signature, string menuName, string menuIconName, string menuRegion) :
+    CustomAttributeAssembly(defaultPageView, namespaceProject, moduleClassName, signature, menuName, menuIconName, menuRegion)
 {
 
 }

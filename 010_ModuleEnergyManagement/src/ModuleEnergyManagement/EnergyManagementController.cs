@@ -43,11 +43,11 @@ namespace ModuleEnergyManagement
             SystemEvents.PowerModeChanged += MonitorChargingStatus;
             AppDomain.CurrentDomain.ProcessExit += OnProcessExit;
             CurrentPowerLineStatus = SystemInformation.PowerStatus.PowerLineStatus;
-            BrightnessController.DisableAdaptativeBrightness();
+            BrightnessController.DisableAdaptiveBrightness();
         }
         private void OnProcessExit(object sender, EventArgs e)
         {
-            BrightnessController.DisableAdaptativeBrightness();
+            BrightnessController.DisableAdaptiveBrightness();
         }
         /// <summary>
         /// Acts only on StatusChange events, and only while brightness control is enabled. On
@@ -62,14 +62,14 @@ namespace ModuleEnergyManagement
             CurrentPowerLineStatus = SystemInformation.PowerStatus.PowerLineStatus;
             brightnessLevel = BrightnessSettingSave.BrightnessLevel;
             brightnessLevelConnected = BrightnessSettingSave.BrightnessLevelConnected;
-            int BrightnessCurrentLevel = BrightnessController.GetCurrentBrightness();
-            if (CurrentPowerLineStatus == PowerLineStatus.Offline && brightnessLevel >= BrightnessCurrentLevel)
+            int currentBrightnessLevel = BrightnessController.GetCurrentBrightness();
+            if (CurrentPowerLineStatus == PowerLineStatus.Offline && brightnessLevel >= currentBrightnessLevel)
             {
                 return;
             }
             if (CurrentPowerLineStatus == PowerLineStatus.Online)
             {
-                if (BrightnessCurrentLevel >= brightnessLevelConnected)
+                if (currentBrightnessLevel >= brightnessLevelConnected)
                 {
                     return;
                 }
@@ -138,9 +138,9 @@ namespace ModuleEnergyManagement
                 // Read the JSON file
                 string jsonString = File.ReadAllText(path);
                 // Parse the JSON string
-                BrightnessSettings? _BrightnessSettingSave = JsonSerializer.Deserialize<BrightnessSettings>(jsonString);
-                if (_BrightnessSettingSave != null)
-                    BrightnessSettingSave = _BrightnessSettingSave;
+                BrightnessSettings? loadedSettings = JsonSerializer.Deserialize<BrightnessSettings>(jsonString);
+                if (loadedSettings != null)
+                    BrightnessSettingSave = loadedSettings;
             }
             catch (Exception ex)
             {
@@ -169,9 +169,9 @@ namespace ModuleEnergyManagement
                 // Read the JSON file
                 string jsonString = File.ReadAllText(path);
                 // Parse the JSON string
-                SmartChargerSettings? _BrightnessSettingSave = JsonSerializer.Deserialize<SmartChargerSettings>(jsonString);
-                if (_BrightnessSettingSave != null)
-                    SmartChargerSettingSave = _BrightnessSettingSave;
+                SmartChargerSettings? loadedSettings = JsonSerializer.Deserialize<SmartChargerSettings>(jsonString);
+                if (loadedSettings != null)
+                    SmartChargerSettingSave = loadedSettings;
             }
             catch (Exception ex)
             {

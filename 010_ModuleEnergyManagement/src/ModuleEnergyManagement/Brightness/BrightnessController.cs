@@ -53,7 +53,7 @@ namespace ModuleEnergyManagement.Brightness
         /// battery (powercfg's SUB_VIDEO ADAPTBRIGHT), and re-applies the plan so that it takes effect.
         /// Where powercfg cannot be started the setting stays as it is.
         /// </summary>
-        public static void DisableAdaptativeBrightness()
+        public static void DisableAdaptiveBrightness()
         {
             string[] commands =
             [

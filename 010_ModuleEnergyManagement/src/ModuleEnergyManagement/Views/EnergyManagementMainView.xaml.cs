@@ -71,11 +71,11 @@ namespace ModuleEnergyManagement.Views
         {
             SmartChargerController.CheckSmartChargerAvailability();
 
-            bool isChecked = SmartChargerController.SmartChargerAvailable;
+            bool isAvailable = SmartChargerController.SmartChargerAvailable;
             // Hidden, unlike Collapsed, still reserves the section's space in the layout.
-            this.SmartChargerContainer.Visibility = isChecked ? Visibility.Visible : Visibility.Hidden;
+            this.SmartChargerContainer.Visibility = isAvailable ? Visibility.Visible : Visibility.Hidden;
 
-            if (!isChecked)
+            if (!isAvailable)
                 return;
 
             this.SmartChargerFeatureToggle.IsChecked = this.EnergyManagementControllerInstance.GetSmartChargerCheckedState();
@@ -86,10 +86,10 @@ namespace ModuleEnergyManagement.Views
             this.SmartChargerSettingsValueSlider.Value = valueToMap;
             this.SmartChargerSettingsValueText.Text = smartChargerLevel.ToString() + "%";
 
-            bool isChecked2 = this.SmartChargerFeatureToggle.IsChecked.Value;
-            this.SmartChargerSettingsGrid.Visibility = isChecked2 ? Visibility.Visible : Visibility.Collapsed;
+            bool isChecked = this.SmartChargerFeatureToggle.IsChecked.Value;
+            this.SmartChargerSettingsGrid.Visibility = isChecked ? Visibility.Visible : Visibility.Collapsed;
 
-            if (isChecked2)
+            if (isChecked)
             {
                 // Reapplies the saved limit at startup.
                 ModuleEnergyManagement.SmartCharger.SmartChargerController.SetSmartCharger(smartChargerLevel);
@@ -140,7 +140,7 @@ namespace ModuleEnergyManagement.Views
                 // Checked first so a missing package gives a message instead of an explorer error.
                 if (IsAppInstalled(packageFamilyName))
                 {
-                    StartProccess(executablePath, command);
+                    StartProcess(executablePath, command);
                 }
                 else
                 {
@@ -246,7 +246,7 @@ namespace ModuleEnergyManagement.Views
             return (value / 10) * 10;
         }
 
-        private static void StartProccess(string executablePath, string command)
+        private static void StartProcess(string executablePath, string command)
         {
             var psi = new ProcessStartInfo
             {
