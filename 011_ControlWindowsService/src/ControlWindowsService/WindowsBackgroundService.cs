@@ -16,7 +16,7 @@ public sealed class WindowsBackgroundService : BackgroundService
     private const string PathApp = @"C:\Program Files\Control Center Sollelor\ControlCenterSollelor.exe";
     private const string SidAdministrator = "S-1-5-32-544";
     private const string TaskDefinitionName = "StartupControl4024aec3";
-    private const string TasAppArguments = "WindowStateMinimized";
+    private const string TaskAppArguments = "WindowStateMinimized";
     private const int SleepTime = 2000;
 
     #endregion
@@ -53,7 +53,7 @@ public sealed class WindowsBackgroundService : BackgroundService
                     td.Principal.LogonType = TaskLogonType.Group;
                     td.Principal.RunLevel = TaskRunLevel.Highest;
                     td.Principal.GroupId = SidAdministrator;
-                    td.Actions.Add(new ExecAction(PathApp, TasAppArguments, null));
+                    td.Actions.Add(new ExecAction(PathApp, TaskAppArguments, null));
                     ts.RootFolder.RegisterTaskDefinition(TaskDefinitionName, td);
 
                     InfoLogger.Write("register task");
